@@ -1,0 +1,10 @@
+namespace Seldalia.Utilities;
+
+using System.Diagnostics.CodeAnalysis;
+
+[SuppressMessage("ReSharper", "UnusedTypeParameter")]
+public class WithSuccess<TResult, TEnum> where TResult : class where TEnum : System.Enum
+{
+    public required TResult Result { get; set; }
+    public required TEnum SuccessFlag { get; set; }
+}

@@ -1,0 +1,91 @@
+using System;
+using System.IO;
+using System.Xml;
+using System.Xml.Serialization;
+using UblSharp;
+using Seldalia.Utilities;
+
+namespace Seldalia.Envoice;
+
+public static class EboParser
+{
+    public static EboInvoiceWithFiles ParseMessage(byte[] bytes, EnvoiceMessageFormat format)
+    {
+        using var str = new MemoryStream(bytes);
+        return ParseMessage(str, format);
+    }
+
+    public static EboInvoiceWithFiles ParseMessage(Stream stream, EnvoiceMessageFormat format)
+    {
+        // An unrecognised format yields null rather than an exception, so callers must null-check
+        // the result.
+        return format switch
+        {
+            EnvoiceMessageFormat.UblInvoice => ParseInvoice(stream),
+            EnvoiceMessageFormat.UblCreditNote => ParseCreditNote(stream),
+            _ => null
+        };
+    }
+
+    public static EboInvoiceWithFiles ParseInvoice(byte[] bytes)
+    {
+        using var str = new MemoryStream(bytes);
+        return ParseInvoice(str);
+    }
+
+    public static EboInvoiceWithFiles ParseInvoice(Stream stream)
+    {
+        var xmlSerializer = new XmlSerializer(typeof(InvoiceType));
+        // Malformed XML makes Deserialize throw InvalidOperationException. This check only covers
+        // a root that deserialises to a different type.
+        if (xmlSerializer.Deserialize(stream) is not InvoiceType invoice)
+        {
+            throw new Exception("Failed to parse invoice");
+        }
+
+        return EboInvoice.FromUbl(invoice);
+    }
+
+    public static EboInvoiceWithFiles ParseCreditNote(byte[] bytes)
+    {
+        using var str = new MemoryStream(bytes);
+        return ParseCreditNote(str);
+    }
+
+    public static EboInvoiceWithFiles ParseCreditNote(Stream stream)
+    {
+        var xmlSerializer = new XmlSerializer(typeof(CreditNoteType));
+        // Same rule as for invoices: this check only catches a root that is not a credit note.
+        if (xmlSerializer.Deserialize(stream) is not CreditNoteType invoice)
+        {
+            throw new Exception("Failed to parse credit note");
+        }
+
+        return EboInvoice.FromUbl(invoice);
+    }
+
+    public static string SerializeInvoice(EboInvoiceWithFiles invoice)
+    {
+        var ou = EboInvoice.ToInvoiceUbl(invoice);
+    
+        var xmlSerializer = new XmlSerializer(typeof(InvoiceType));
+        
+        // Registering the cbc and cac prefixes makes the output use the conventional UBL prefixes
+        // instead of serializer-generated ones.
+        var namespaces = new XmlSerializerNamespaces();
+        namespaces.Add("cbc", "urn:oasis:names:specification:ubl:schema:xsd:CommonBasicComponents-2");
+        namespaces.Add("cac", "urn:oasis:names:specification:ubl:schema:xsd:CommonAggregateComponents-2");
+        
+        using var sw = new Utf8StringWriter();
+        // UTF8Encoding(false) keeps a byte-order mark out of the output.
+        using var wr = XmlWriter.Create(sw, new XmlWriterSettings
+        {
+            Indent = true,
+            Encoding = new System.Text.UTF8Encoding(false)
+        });
+        
+        xmlSerializer.Serialize(wr, ou, namespaces);
+        
+        return sw.ToString();
+    }
+}

@@ -1,0 +1,14 @@
+using Seldalia.InspectorApi.Data;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
+
+#nullable disable
+
+namespace Seldalia.InspectorApi.Migrations
+{
+    public partial class Initial : Migration
+    {
+    }
+}
