@@ -114,5 +114,11 @@ namespace Seldalia.Utilities
     public class MissingColumnException : Exception
     {
         public string ColumnName { get; }
+
+        public MissingColumnException(string columnName, Exception innerException)
+            : base($"Column '{columnName}' is missing", innerException)
+        {
+            ColumnName = columnName;
+        }
     }
 }

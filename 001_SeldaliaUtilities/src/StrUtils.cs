@@ -87,7 +87,7 @@ public static class StrUtils
         return new string(charArray);
     }
 
-    public static string NormalizeSpaces(string str)
+    public static string NormalizeSpaces(this string str)
     {
         ArgumentNullException.ThrowIfNull(str);
         return MultipleSpaceRegex.Replace(str, " ");
@@ -361,7 +361,7 @@ public static class StrUtils
     }
 
     [return: NotNullIfNotNull(nameof(original))]
-    public static string? CollapseWhitespaceToSpace(string? original)
+    public static string? CollapseWhitespaceToSpace(this string? original)
     {
         if (original is null)
         {

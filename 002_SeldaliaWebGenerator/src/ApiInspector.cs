@@ -50,7 +50,7 @@ public class ApiInspector
 			}
 
 			var endpointTypeAttribute = controllerActionDescriptor.GetControllerActionAttribute<EndpointTypeAttribute>();
-			if (endpointTypeAttribute?.Type == EndpointType.None) {
+			if (endpointTypeAttribute?.Type == EndpointType.Ignored) {
 				_warningStore.Add($"Skipping descriptor {descriptor.RelativePath}: endpoint explicitly ignored");
 				continue;
 			}

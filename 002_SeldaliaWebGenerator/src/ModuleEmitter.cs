@@ -246,17 +246,17 @@ public class ModuleEmitter(TypeWalker walker, IOptions<WebGeneratorOptions> opti
             var name = EmitTypeUtils.NameToCamelCase(action.Endpoint.ActionName);
             var endpointClass = action.Endpoint.EndpointType switch
             {
-                EndpointType.Query when action.Endpoint.Parameters.Count > 0 => "QueryEndpoint",
-                EndpointType.Query when action.Endpoint.Parameters.Count == 0 => "QueryEndpointNoArgs",
+                EndpointType.Query or EndpointType.JsonAsset when action.Endpoint.Parameters.Count > 0 => "QueryEndpoint",
+                EndpointType.Query or EndpointType.JsonAsset when action.Endpoint.Parameters.Count == 0 => "QueryEndpointNoArgs",
                 EndpointType.Mutation when action.Endpoint.Parameters.Count > 0 => "MutationEndpoint",
                 EndpointType.Mutation when action.Endpoint.Parameters.Count == 0 => "MutationEndpointNoArgs",
-                EndpointType.UrlOnly when action.Endpoint.Parameters.Count > 0 => "UrlEndpoint",
-                EndpointType.UrlOnly when action.Endpoint.Parameters.Count == 0 => "UrlEndpointNoArgs",
+                EndpointType.UrlOnly or EndpointType.Blob when action.Endpoint.Parameters.Count > 0 => "UrlEndpoint",
+                EndpointType.UrlOnly or EndpointType.Blob when action.Endpoint.Parameters.Count == 0 => "UrlEndpointNoArgs",
                 _ => throw new Exception("Unknown endpoint type")
             };
             var actionPath = _options.Value.RemovePathLeadingSlashes ? action.Endpoint.Path.TrimStart('/') : action.Endpoint.Path;
             
-            _tw.WriteAligned(action.Endpoint.EndpointType == EndpointType.UrlOnly ? 
+            _tw.WriteAligned(action.Endpoint.EndpointType is EndpointType.UrlOnly or EndpointType.Blob ? 
                 $"{name}: new {endpointClass}(apiOptions, {name}_urlBuilder),\n" : 
                 $"{name}: new {endpointClass}(apiOptions, {name}_runner, {name}_urlBuilder, '{actionPath}'),\n");
         }

@@ -118,10 +118,10 @@ public class PackageBuilder(TypeWalker walker, PathFinderFactory pathFinderFacto
                     KnownImport impor;
                     switch (epType)
                     {
-                        case EndpointType.Query when pc > 0:
+                        case EndpointType.Query or EndpointType.JsonAsset when pc > 0:
                             impor = KnownImport.QueryEndpoint;
                             break;
-                        case EndpointType.Query when pc == 0:
+                        case EndpointType.Query or EndpointType.JsonAsset when pc == 0:
                             impor = KnownImport.QueryEndpointNoArgs;
                             break;
                         case EndpointType.Mutation when pc > 0:
@@ -130,10 +130,10 @@ public class PackageBuilder(TypeWalker walker, PathFinderFactory pathFinderFacto
                         case EndpointType.Mutation when pc == 0:
                             impor = KnownImport.MutationEndpointNoArgs;
                             break;
-                        case EndpointType.UrlOnly when pc > 0:
+                        case EndpointType.UrlOnly or EndpointType.Blob when pc > 0:
                             impor = KnownImport.UrlEndpoint;
                             break;
-                        case EndpointType.UrlOnly when pc == 0:
+                        case EndpointType.UrlOnly or EndpointType.Blob when pc == 0:
                             impor = KnownImport.UrlEndpointNoArgs;
                             break;
                         default:
