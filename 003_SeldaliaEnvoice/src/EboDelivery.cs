@@ -1,5 +1,4 @@
 using UblSharp.CommonAggregateComponents;
-using UblSharp.CommonBasicComponents;
 using Seldalia.Utilities;
 
 namespace Seldalia.Envoice;

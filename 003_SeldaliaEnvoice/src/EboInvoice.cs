@@ -1,7 +1,6 @@
 using Seldalia.Utilities;
 using UblSharp;
 using UblSharp.CommonAggregateComponents;
-using UblSharp.CoreComponentTypes;
 using UblSharp.UnqualifiedDataTypes;
 
 namespace Seldalia.Envoice;

@@ -1,6 +1,5 @@
 using UblSharp;
 using UblSharp.CommonAggregateComponents;
-using UblSharp.CommonBasicComponents;
 using UblSharp.UnqualifiedDataTypes;
 using Seldalia.Utilities;
 

@@ -1,4 +1,3 @@
-using Seldalia.Envoice.PostProcessing;
 using Seldalia.Utilities;
 
 namespace Seldalia.Envoice;
@@ -82,14 +81,14 @@ public class Invoice
             Seller = InvoiceParty.FromEbo(
                 ctx,
                 parsedInvoice.Seller,
-                isInboundExternal: ctx.ApiFlags.Contains(EnvoiceApiFlag.External) &&
+                isExternal: ctx.ApiFlags.Contains(EnvoiceApiFlag.External) &&
                                    ctx.ApiFlags.Contains(EnvoiceApiFlag.SelfBilling)
             ),
 
             Buyer = InvoiceParty.FromEbo(
                 ctx,
                 parsedInvoice.Buyer,
-                isInboundExternal: ctx.ApiFlags.Contains(EnvoiceApiFlag.External) &&
+                isExternal: ctx.ApiFlags.Contains(EnvoiceApiFlag.External) &&
                                    !ctx.ApiFlags.Contains(EnvoiceApiFlag.SelfBilling)
             ),
 

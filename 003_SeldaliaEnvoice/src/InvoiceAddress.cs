@@ -57,7 +57,7 @@ public class InvoiceAddress
 		if (result is null)
 			return null;
 
-		result = Seldalia.Utilities.StrUtils.NormalizeDuplicateChars(result, (x) => char.IsWhiteSpace(x) || char.IsPunctuation(x)).Updated;
+		result = Seldalia.Utilities.StrUtils.NormalizeDuplicateChars(result, (x) => char.IsWhiteSpace(x) || char.IsPunctuation(x)).str;
 		result = result.Trim().Trim(',', '.', ';', ':', '=', '!', '@', '#', '-');
 		return result;
 	}

@@ -106,7 +106,7 @@ public class InvoiceParty {
     /// Builds a stable key for matching parties: external parties are keyed on their raw id, and
     /// everything else is matched by shape, most specific first.
     /// </summary>
-    public static (string, PartyKeyType) MakeKey(string str, EboParty party, bool isExternal) {
+    public static (string, PartyKeyType) MakeKey(string str, EboParty? party, bool isExternal = false) {
         Guard.NotNull(str, nameof(str));
         var trimmed = str.Trim();
 

@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 
 namespace Seldalia.InspectorApi;
 
-public partial class FileHelpers
+public static partial class FileHelpers
 {
     /// <summary>
     /// Returns a full, lowercased path with exactly one trailing separator. Roots are kept as they
@@ -29,17 +29,17 @@ public partial class FileHelpers
     /// <summary>
     /// Canonical form is lowercase only. Separators and relative segments are left untouched.
     /// </summary>
-    public static string GetCanonicalPath(string path) {
+    public static string GetCanonicalPath(this string path) {
         ArgumentNullException.ThrowIfNull(path);
         return path.ToLowerInvariant();
     }
     
-    public static string GetCanonicalExtension(string path) {
+    public static string GetCanonicalExtension(this string path) {
         return Path.GetExtension(GetCanonicalPath(path));
     }
 
     // Order matters!
-    public static string ComposeKeyFromPaths(List<string> paths) {
+    public static string ComposeKeyFromPaths(this List<string> paths) {
         ArgumentNullException.ThrowIfNull(paths);
         
         // Each segment is a 12-character Base64 xxHash64 value. Base64 never contains '|', so the
@@ -47,7 +47,7 @@ public partial class FileHelpers
         return JoinKeys(paths.Select(r => GetCanonicalPath(r)).Select(r => CanonicalPathToKey(r)).ToList());
     }
     
-    public static string PathToKey(string path) {
+    public static string PathToKey(this string path) {
         return CanonicalPathToKey(GetCanonicalPath(path));
     }
     
@@ -130,7 +130,7 @@ public partial class FileHelpers
         return match.Groups["id"].Value;
     }
     
-    public static byte[] Compress(byte[] bytes) {
+    public static byte[] Compress(this byte[] bytes) {
         using var outputStream = new MemoryStream();
         // Quality 0 is Brotli's fastest setting. The stream must be disposed before ToArray so the
         // final block gets written.

@@ -1,9 +1,6 @@
 using Seldalia.InspectorApi.Data;
-using Seldalia.InspectorApi.FileTypes.Anaf;
-using Seldalia.InspectorApi.FileTypes.Xml;
 using Seldalia.InspectorApi.Services;
 using Seldalia.InspectorResources;
-using Seldalia.InspectorResources.Data;
 using Seldalia.Utilities;
 using Microsoft.EntityFrameworkCore;
 using Serilog;

@@ -109,7 +109,7 @@ public static class QueryingExtensions
     
    private static bool IsLikeWildChar(char c) => c == '%' || c == '_';
 
-    public static string EscapeLikePattern(string pattern)
+    public static string EscapeLikePattern(this string pattern)
     {
         // Leading and trailing whitespace never takes part in the match.
         var trim = pattern.Trim();

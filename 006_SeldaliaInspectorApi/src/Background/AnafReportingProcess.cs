@@ -102,7 +102,7 @@ public class AnafReportingProcess(AppArguments appArguments) : IHostedService
                     new MemoryStream(Encoding.UTF8.GetBytes(sanitized)),
                     $"doc{KnownExtension.Xml}",
                     "application/xml")
-                .AddString("docType", payload.MessageFormat == EnvoiceMessageFormat.Invoice ? "Invoice" : "CreditNote")
+                .AddString("docType", payload.MessageFormat == EnvoiceMessageFormat.UblInvoice ? "Invoice" : "CreditNote")
                 .AddString("reportVersion", InspectorConstants.ExternalPdfVersions.OwnLatest)
                 .AddString("stampJson", stampJson)
                 , HttpCompletionOption.ResponseContentRead, ct);

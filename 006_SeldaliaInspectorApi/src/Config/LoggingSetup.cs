@@ -15,7 +15,7 @@ namespace Seldalia.InspectorApi.Config;
 public static class LoggingSetup
 {
 	/// <param name="environment">For use with BaseOptions.Environment</param>
-	public static void Configure(string environment, Func<LoggerConfiguration, LoggerConfiguration> sinkOverride)
+	public static void Configure(string environment, Func<LoggerConfiguration, LoggerConfiguration>? sinkOverride = null)
 	{
 		var loggerConfig = new LoggerConfiguration()
 			.Enrich.FromLogContext()

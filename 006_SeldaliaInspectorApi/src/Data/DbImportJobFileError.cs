@@ -18,7 +18,7 @@ public class DbImportJobFileError
 	public required int Depth { get; set; }
 	public required string Path { get; set; }
 	public required string PathListJson { get; set; }
-	public required string Hash { get; set; }
+	public required string? Hash { get; set; }
 	public required int? Size { get; set; }
 	public FileType? FileType { get; set; }
 }

@@ -1,4 +1,3 @@
-using Seldalia.Utilities.Cache;
 using Seldalia.Utilities.Database;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;

@@ -16,14 +16,14 @@ public class DbKnownCertificate: ISigningCertificateInfo
 {
 	[Key]
 	public required string Thumbprint { get; set; }
-	public string? SerialNumber { get; set; }
+	public string SerialNumber { get; set; }
 	public string? IssuerName { get; set; }
 	public string? IssuerOrg { get; set; }
 	public string? SubjectName { get; set; }
 	public string? SubjectOrg { get; set; }
 	public DateTime ValidFrom { get; set; }
 	public DateTime ValidTo { get; set; }
-	public string? CertBase64 { get; set; }
+	public string CertBase64 { get; set; }
 
 	public DateTime CreatedAt { get; set; }
 	public KnownCertificateSource Source { get; set; }
@@ -43,10 +43,10 @@ public class DbRegistryDiscoveredCert: ISigningCertificateInfo
 {
 	public required string Thumbprint { get; set; }
     public required string SerialNumber { get; set; }
-    public required string IssuerName { get; set; }
-    public required string IssuerOrg { get; set; }
-    public required string SubjectName { get; set; }
-    public required string SubjectOrg { get; set; }
+    public required string? IssuerName { get; set; }
+    public required string? IssuerOrg { get; set; }
+    public required string? SubjectName { get; set; }
+    public required string? SubjectOrg { get; set; }
 	public DateTime ValidFrom { get; set; }
     public DateTime ValidTo { get; set; }
     public required string CertBase64 { get; set; }

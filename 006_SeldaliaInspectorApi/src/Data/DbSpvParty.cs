@@ -21,10 +21,10 @@ public class DbRegistryPartyVariant
 	public required string Key { get; set; }
 	public required PartyKeyType KeyType { get; set; }
 	public required string FiscalId { get; set; }
-	public required string TradeRegistryId { get; set; }
-	public required string MiscCompanyId { get; set; }
+	public required string? TradeRegistryId { get; set; }
+	public required string? MiscCompanyId { get; set; }
 	public required string LegalName { get; set; }
-	public required string LegalForm { get; set; }
+	public required string? LegalForm { get; set; }
 	public required string CountryCode { get; set; }
 
 	public virtual ICollection<DbSpvDocInvoice>? SellerInvoices { get; set; }

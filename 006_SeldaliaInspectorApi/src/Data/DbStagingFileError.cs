@@ -21,7 +21,7 @@ public class DbStagingFileError
 	public required int Depth { get; set; }
 	public required string Path { get; set; }
 	public required string PathListJson { get; set; }
-	public required string Hash { get; set; }
+	public required string? Hash { get; set; }
 	public required int? Size { get; set; }
 	public FileType? FileType { get; set; }
 }

@@ -1,9 +1,7 @@
 using System.IO.Compression;
 using Seldalia.Envoice;
-using Seldalia.Envoice.Data;
 using Seldalia.InspectorApi.Data;
 using Seldalia.InspectorApi.Services;
-using Seldalia.InspectorApi.Services.Generators;
 using Seldalia.Utilities;
 using ZiggyCreatures.Caching.Fusion;
 using CompressionLevel = System.IO.Compression.CompressionLevel;

@@ -8,6 +8,8 @@ using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 
 namespace Seldalia.InspectorApi.Migrations
 {
+    [DbContext(typeof(InspectorDbContext))]
+    [Migration("20250101000000_Initial")]
     public partial class Initial : Migration
     {
     }

@@ -14,7 +14,7 @@ using PdfSharp.Pdf;
 using PdfSharp.Pdf.IO;
 using Serilog;
 
-namespace Seldalia.InspectorApi.Service;
+namespace Seldalia.InspectorApi.Services.Export;
 
 [Service]
 public class ExportCombinedFiles(IServiceProvider serviceProvider, ExporterProgressStore progressStore, IHostApplicationLifetime lifetime)

@@ -1,3 +1,5 @@
+using Seldalia.InspectorApi.Data;
+using Seldalia.Utilities;
 using Microsoft.EntityFrameworkCore;
 
 namespace Seldalia.InspectorApi.Services;

@@ -1,3 +1,5 @@
+using Seldalia.InspectorApi.Data;
+using Seldalia.Utilities;
 using Seldalia.Envoice;
 using Microsoft.EntityFrameworkCore;
 

@@ -21,8 +21,8 @@ public class GetParsedInvoice
         var format = EnvoiceFiles.GetMessageFormat(blob.Bytes);
         switch (format)
         {
-            case EnvoiceMessageFormat.Legacy:
-            case EnvoiceMessageFormat.AsicE:
+            case EnvoiceMessageFormat.UblInvoice:
+            case EnvoiceMessageFormat.UblCreditNote:
                 break;
             // Any other detected format stops here with an exception naming it, before parsing is
             // tried.

@@ -1,3 +1,5 @@
+using Seldalia.InspectorApi.Data;
+using Seldalia.Utilities;
 using Microsoft.EntityFrameworkCore;
 
 namespace Seldalia.InspectorApi.Services;
@@ -29,15 +31,13 @@ public class GetSignatureStats
         if (client != null)
         {
             // A client's invoices are those where its partner key is either seller or buyer.
-            invoicesQuery = invoicesQuery.Where(r => r.SellerKey == client.PartnerKey || r.BuyerKey == client.PartnerKey);
+            invoicesQuery = invoicesQuery.Where(r => r.Seller!.Key == client.PartnerKey || r.Buyer!.Key == client.PartnerKey);
         }
         var totalInvoices = await invoicesQuery.CountAsync();
         // Only signatures of UID key type count; a document signed only by other key types is
         // counted as unsigned.
-        var signedInvoicesQuery = invoicesQuery.Where(r => _db.Signatures
-            .Any(s => s.DocumentType == InspectorTypes.SpvDocumentKind.Invoice
-                && s.KeyType == InspectorTypes.DigitalCertificateKeyType.UID
-                && s.DocumentId == r.DocumentId));
+        var signedInvoicesQuery = invoicesQuery.Where(r => _db.SpvSignatures
+            .Any(s => s.DocHash == r.DocHash));
         var signedInvoices = await signedInvoicesQuery.CountAsync();
 
         // replies
@@ -48,21 +48,18 @@ public class GetSignatureStats
             // id matches no invoice are left out when a client is given.
             repliesQuery = from r in repliesQuery
                            join i in _db.DocInvoices on r.TargetUploadId equals i.UploadId
-                           where i.SellerKey == client.PartnerKey || i.BuyerKey == client.PartnerKey
+                           where i.Seller!.Key == client.PartnerKey || i.Buyer!.Key == client.PartnerKey
                            select r;
         }
 
         var totalReplies = await repliesQuery.CountAsync();
-        var signedRepliesQuery = repliesQuery.Where(r => _db.Signatures
-            .Any(s => s.DocumentType == InspectorTypes.SpvDocumentKind.Reply
-                && s.KeyType == InspectorTypes.DigitalCertificateKeyType.UID
-                && s.DocumentId == r.DocumentId));
+        var signedRepliesQuery = repliesQuery.Where(r => _db.SpvSignatures
+            .Any(s => s.DocHash == r.DocHash));
         var signedReplies = await signedRepliesQuery.CountAsync();
 
-        var invoiceCertsQuery = from s in _db.Signatures
-                                where s.DocumentType == InspectorTypes.SpvDocumentKind.Invoice && s.KeyType == InspectorTypes.DigitalCertificateKeyType.UID
-                                join cw in _db.CertificateWrappers on s.CertificateDerHash equals cw.DerHash
-                                join i in invoicesQuery on s.DocumentId equals i.DocumentId
+        var invoiceCertsQuery = from s in _db.SpvSignatures
+                                join cw in _db.RegistryFoundCertificates on s.CertThumb equals cw.Thumbprint
+                                join i in invoicesQuery on s.DocHash equals i.DocHash
                                 select new
                                 {
                                     Certificate = cw,
@@ -73,10 +70,9 @@ public class GetSignatureStats
             .Select(r => new { Thumbprint = r.Key, Invoices = r.Count() })
             .ToListAsync();
 
-        var replyCertsQuery = from s in _db.Signatures
-                              where s.DocumentType == InspectorTypes.SpvDocumentKind.Reply && s.KeyType == InspectorTypes.DigitalCertificateKeyType.UID
-                              join cw in _db.CertificateWrappers on s.CertificateDerHash equals cw.DerHash
-                              join i in repliesQuery on s.DocumentId equals i.DocumentId
+        var replyCertsQuery = from s in _db.SpvSignatures
+                              join cw in _db.RegistryFoundCertificates on s.CertThumb equals cw.Thumbprint
+                              join i in repliesQuery on s.DocHash equals i.DocHash
                               select new
                               {
                                   Certificate = cw,
@@ -95,50 +91,21 @@ public class GetSignatureStats
                           from b in g.DefaultIfEmpty()
                           select new { a.Thumbprint, Invoices = a.Invoices, Replies = b != null ? b.Replies : 0 };
 
-        var localCertificates = await _db.RegistryDiscoveredCerts.ToListAsync();
-        var knownCertificates = await _db.RegistryKnownCertificates.ToListAsync();
-        // The total is taken from the signature counter without client filtering, so it is
+        var localCertificates = await _db.RegistryFoundCertificates.ToListAsync();
+        var knownCertificates = await _db.KnownCertificates.ToListAsync();
+        // The total is taken from all stored signatures without client filtering, so it is
         // archive-wide even when a client id is given.
-        var totalCertificatesQuery = from a in _db.SignatureCounter
-                                     where a.DocumentType == InspectorTypes.SpvDocumentKind.Invoice || a.DocumentType == InspectorTypes.SpvDocumentKind.Reply
-                                     where a.KeyType == InspectorTypes.DigitalCertificateKeyType.UID
-                                     select a.Thumbprint;
+        var totalCertificatesQuery = from a in _db.SpvSignatures
+                                     select a.CertThumb;
         var totalCertificates = await totalCertificatesQuery.Distinct().CountAsync();
         var totalSigned = new { Invoices = signedInvoices, Replies = signedReplies, Certificates = certSummary.Count(), TotalCertificates = totalCertificates };
 
-        // One entry per discovered certificate; a matching known certificate supplies the subject
-        // name and party key.
+        // One entry per discovered certificate; a matching known certificate marks it as known.
         var certificates = localCertificates.Select(cert =>
         {
             var known = knownCertificates.Where(r => r.Thumbprint == cert.Thumbprint).FirstOrDefault();
 
-            CertificateDisplayInfo certDisplay;
-            if (known != null)
-            {
-                certDisplay = new CertificateDisplayInfo
-                {
-                    Thumbprint = cert.Thumbprint,
-                    ValidTo = cert.ValidTo,
-                    ValidFrom = cert.ValidFrom,
-                    SubjectCommonName = known.CommonName,
-                    SubjectPartyKey = known.PartyKey,
-                    IssuerCommonName = cert.IssuerCommonName,
-                    IssuerOrganization = cert.IssuerOrganization,
-                };
-            }
-            else
-            {
-                certDisplay = new CertificateDisplayInfo
-                {
-                    Thumbprint = cert.Thumbprint,
-                    ValidTo = cert.ValidTo,
-                    ValidFrom = cert.ValidFrom,
-                    SubjectCommonName = cert.SubjectCommonName,
-                    SubjectPartyKey = null,
-                    IssuerCommonName = cert.IssuerCommonName,
-                    IssuerOrganization = cert.IssuerOrganization,
-                };
-            }
+            var certDisplay = CertificateDisplayInfo.FromRegistry(cert);
             // Certificates with no signatures in scope get zero invoice and reply counts.
             var certSummaryAct = certSummary.Where(r => r.Thumbprint == cert.Thumbprint).FirstOrDefault();
             return new CertificateStatus

@@ -69,9 +69,9 @@ public class ImportHelpers
             Seldalia.Envoice.EnvoiceFileFormat.UblInvoice => Data.FileType.UblInvoiceXml,
             Seldalia.Envoice.EnvoiceFileFormat.UblCreditNote => Data.FileType.UblCreditNoteXml,
             Seldalia.Envoice.EnvoiceFileFormat.CiiInvoice => Data.FileType.CiiInvoiceXml,
-            Seldalia.Envoice.EnvoiceFileFormat.ReplyXml => Data.FileType.ReplyXml,
-            Seldalia.Envoice.EnvoiceFileFormat.NoticeXml => Data.FileType.NoticeXml,
-            Seldalia.Envoice.EnvoiceFileFormat.SignatureXml => Data.FileType.SignatureXml,
+            Seldalia.Envoice.EnvoiceFileFormat.Reply => Data.FileType.ReplyXml,
+            Seldalia.Envoice.EnvoiceFileFormat.Notice => Data.FileType.NoticeXml,
+            Seldalia.Envoice.EnvoiceFileFormat.Signature => Data.FileType.SignatureXml,
             _ => Data.FileType.Unknown
         };
 

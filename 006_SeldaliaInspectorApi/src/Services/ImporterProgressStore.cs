@@ -1,6 +1,5 @@
 using System.Collections.Concurrent;
 using System.Diagnostics;
-using Seldalia.ServiceInjector;
 using Nito.AsyncEx;
 
 namespace Seldalia.InspectorApi.Services;

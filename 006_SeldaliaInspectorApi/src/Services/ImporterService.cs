@@ -1,10 +1,8 @@
 using System.Collections.Frozen;
 using System.Collections.Immutable;
-using Seldalia.Envoice.Data;
 using System.Threading.Channels;
 using Seldalia.Envoice;
 using Seldalia.InspectorApi.Data;
-using Seldalia.InspectorApi.Services.Generators;
 using Flurl.Http;
 using Microsoft.Data.Sqlite;
 using Dapper;

@@ -17,7 +17,7 @@ public class XmlSchemaStats {
     /// <summary>
     /// Creates the stats entry for a path on first sight, then adds this occurrence to it.
     /// </summary>
-    public void TrackPath(string path, int count, string value) {
+    public void TrackPath(string path, int count, string? value = null) {
         var element = PathStats.GetOrAdd(path, new ElementStats() { Path = path });
         element.RegisterCount(count, value);
     }

@@ -106,7 +106,7 @@ public static class InvoiceQueryBuilder
                 )
                 .WhereIfNotNull(
                     general.DocumentType,
-                    val => x => x.Invoice.DocumentType == (int?)val
+                    val => x => x.Invoice.DocumentType == val
                 )
                 .WhereIf(
                     general.SignatureStatus == SignatureStatus.Valid,
@@ -121,7 +121,7 @@ public static class InvoiceQueryBuilder
         if (payload.Filters?.Buyer is { } buyer)
         {
             query = query
-                .WhereIfNotNull(buyer.KeyType, val => x => x.Invoice.Buyer.KeyType == (int?)val)
+                .WhereIfNotNull(buyer.KeyType, val => x => x.Invoice.Buyer.KeyType == val)
                 .WhereLikeIfNotEmpty(buyer.FiscalId, x => x.Invoice.Buyer.FiscalId)
                 .WhereLikeIfNotEmpty(buyer.TradeRegistryId, x => x.Invoice.Buyer.TradeRegistryId)
                 .WhereLikeIfNotEmpty(buyer.Name, x => x.Invoice.Buyer.LegalName);
@@ -130,7 +130,7 @@ public static class InvoiceQueryBuilder
         if (payload.Filters?.Seller is { } seller)
         {
             query = query
-                .WhereIfNotNull(seller.KeyType, val => x => x.Invoice.Seller.KeyType == (int?)val)
+                .WhereIfNotNull(seller.KeyType, val => x => x.Invoice.Seller.KeyType == val)
                 .WhereLikeIfNotEmpty(seller.FiscalId, x => x.Invoice.Seller.FiscalId)
                 .WhereLikeIfNotEmpty(seller.TradeRegistryId, x => x.Invoice.Seller.TradeRegistryId)
                 .WhereLikeIfNotEmpty(seller.Name, x => x.Invoice.Seller.LegalName);

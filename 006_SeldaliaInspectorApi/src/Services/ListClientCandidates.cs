@@ -16,6 +16,37 @@ public class ListClientCandidates
     {
         this.ctx = db;
     }
+
+    /// <summary>
+    /// Parties of the imported invoices, buyers and sellers, one per partner key, leaving out the keys already
+    /// tracked or ignored. The most frequent come first.
+    /// </summary>
+    public async Task<List<ClientCandidate>> List()
+    {
+        var counts = await ctx.DocInvoices.Select(r => r.SellerHash)
+            .Concat(ctx.DocInvoices.Select(r => r.BuyerHash))
+            .GroupBy(r => r)
+            .Select(r => new { Hash = r.Key, Count = r.Count() })
+            .ToListAsync();
+        var hashes = counts.Select(r => r.Hash).ToList();
+        var trackedKeys = ctx.TrackedClients.Select(r => r.PartnerKey);
+        var ignoredKeys = ctx.IgnoredClientCandidates.Select(r => r.Key);
+        var variants = await ctx.RegistryPartyVariants
+            .Where(r => hashes.Contains(r.Hash) && !trackedKeys.Contains(r.Key) && !ignoredKeys.Contains(r.Key))
+            .ToListAsync();
+
+        return variants
+            .GroupBy(r => r.Key)
+            .Select(r => new ClientCandidate
+            {
+                Key = r.Key,
+                Name = r.First().LegalName,
+                FiscalId = r.First().FiscalId,
+                InvoiceCount = r.Sum(x => counts.First(c => c.Hash == x.Hash).Count)
+            })
+            .OrderByDescending(r => r.InvoiceCount)
+            .ToList();
+    }
 }
 
 /// <summary>

@@ -110,6 +110,80 @@ public class ListInvoices(InspectorDbContext db)
         public required string OrderField { get; set; }
         public SortDirection Direction { get; set; }
     }
+
+    public async Task<Response> List(Payload payload)
+    {
+        var query = await InvoiceQueryBuilder.Build(db, new InvoiceCompleteFilters { Filters = payload.Filters, ClientId = payload.ClientId, ImportJobId = payload.ImportJobId });
+
+        // Without a sorting, the newest uploads come first.
+        var sorting = payload.Sorting ?? new InvoiceSorting { OrderField = nameof(InvoiceSummary.UploadDate), Direction = SortDirection.Descending };
+        var direction = sorting.Direction;
+        query = sorting.OrderField.ToLowerInvariant() switch
+        {
+            "documentid" => query.OrderByDirection(direction, r => r.Invoice.DocumentId),
+            "issuedate" => query.OrderByDirection(direction, r => r.Invoice.IssueDate),
+            "duedate" => query.OrderByDirection(direction, r => r.Invoice.DueDate),
+            "uploaddate" => query.OrderByDirection(direction, r => r.Invoice.UploadDateTime),
+            "uploadid" => query.OrderByDirection(direction, r => r.Invoice.UploadId),
+            "downloadid" => query.OrderByDirection(direction, r => r.Invoice.DownloadId),
+            "documenttype" => query.OrderByDirection(direction, r => r.Invoice.DocumentType),
+            "documentcurrencycode" => query.OrderByDirection(direction, r => r.Invoice.DocumentCurrencyCode),
+            "embeddedfilescount" => query.OrderByDirection(direction, r => r.Invoice.EmbeddedFilesCount),
+            "replycount" => query.OrderByDirection(direction, r => r.Invoice.ReplyCount),
+            "linetotal" => query.OrderByDirection(direction, r => r.Invoice.LineTotal),
+            "taxtotal" => query.OrderByDirection(direction, r => r.Invoice.TaxTotal),
+            "documenttotal" => query.OrderByDirection(direction, r => r.Invoice.DocumentTotal),
+            "payableamount" => query.OrderByDirection(direction, r => r.Invoice.PayableAmount),
+            "prepaidamount" => query.OrderByDirection(direction, r => r.Invoice.PrepaidAmount),
+            "seller" => query.OrderByDirection(direction, r => r.Invoice.Seller!.LegalName),
+            "buyer" => query.OrderByDirection(direction, r => r.Invoice.Buyer!.LegalName),
+            "hasvalidsignature" => query.OrderByDirection(direction, r => r.HasValidSig),
+            _ => throw new ArgumentException($"Unknown order field {sorting.OrderField}")
+        };
+
+        var invoices = await query.Select(r => new InvoiceSummary
+        {
+            MessageId = r.Invoice.Id,
+            UploadId = r.Invoice.UploadId,
+            DownloadId = r.Invoice.DownloadId,
+            UploadDate = r.Invoice.UploadDate,
+            DocumentId = r.Invoice.DocumentId!,
+            IssueDate = r.Invoice.IssueDate,
+            DueDate = r.Invoice.DueDate,
+            DocumentType = r.Invoice.DocumentType,
+            DocumentCurrencyCode = r.Invoice.DocumentCurrencyCode!,
+            EmbeddedFilesCount = r.Invoice.EmbeddedFilesCount,
+            ReplyCount = r.Invoice.ReplyCount,
+            SellerHash = r.Invoice.SellerHash,
+            BuyerHash = r.Invoice.BuyerHash,
+            LineTotal = r.Invoice.LineTotal,
+            TaxTotal = r.Invoice.TaxTotal,
+            DocumentTotal = r.Invoice.DocumentTotal,
+            PayableAmount = r.Invoice.PayableAmount,
+            PrepaidAmount = r.Invoice.PrepaidAmount,
+            HasValidSignature = r.HasValidSig
+        }).ToListAsync();
+
+        // Each party is sent once, however many invoices name it.
+        var partyHashes = invoices.SelectMany(r => new[] { r.SellerHash, r.BuyerHash }).Distinct().ToList();
+        var parties = await db.RegistryPartyVariants
+            .Where(r => partyHashes.Contains(r.Hash))
+            .Select(r => new InvoiceSummaryParty
+            {
+                Hash = r.Hash,
+                Key = r.Key,
+                KeyType = r.KeyType,
+                FiscalId = r.FiscalId,
+                LegalName = r.LegalName
+            }).ToListAsync();
+
+        return new Response
+        {
+            Invoices = invoices,
+            Parties = parties,
+            IsEmptyArchive = invoices.Count == 0 && !await db.DocInvoices.AnyAsync()
+        };
+    }
 }
 
 

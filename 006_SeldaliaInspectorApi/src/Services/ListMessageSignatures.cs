@@ -1,11 +1,53 @@
 using Seldalia.InspectorApi.Data;
 using Seldalia.SharedResources;
 using Seldalia.Utilities;
+using Microsoft.EntityFrameworkCore;
 
 namespace Seldalia.InspectorApi.Services;
 
 [Service]
 public class ListMessageSignatures(InspectorDbContext db, ListLinkedFiles listLinkedFiles) {
+    /// <summary>
+    /// Checks every signature file linked to the message: Missing when there is none, Valid when at least one
+    /// signature is valid, else Invalid.
+    /// </summary>
+    public async Task<SignatureCheckResult> List(long messageId) {
+        var message = await db.Messages.AsNoTracking().FirstOrDefaultAsync(r => r.Id == messageId);
+        Guard.NullEntity(message, messageId);
+
+        var sigFiles = (await listLinkedFiles.List(message))
+            .Where(r => r.Reason is ListLinkedFiles.InclusionReason.SignatureByHash or ListLinkedFiles.InclusionReason.SignatureByPath)
+            .ToList();
+        var sigHashes = sigFiles.Select(r => r.TrackedFile.Hash).Distinct().ToList();
+        var signatures = await db.SpvSignatures.AsNoTracking().Where(r => sigHashes.Contains(r.Hash)).ToListAsync();
+        var thumbs = signatures.Select(r => r.CertThumb).Distinct().ToList();
+        var knownThumbs = await db.KnownCertificates.Where(r => thumbs.Contains(r.Thumbprint)).Select(r => r.Thumbprint).ToListAsync();
+        var certs = await db.RegistryFoundCertificates.AsNoTracking().Where(r => thumbs.Contains(r.Thumbprint)).ToListAsync();
+
+        var result = new SignatureCheckResult();
+        foreach (var file in sigFiles) {
+            var signature = signatures.FirstOrDefault(r => r.Hash == file.TrackedFile.Hash);
+            if (signature == null)
+                continue;
+
+            var cert = certs.FirstOrDefault(r => r.Thumbprint == signature.CertThumb);
+            result.Signatures.Add(new MessageFoundSignature {
+                DocHashFromSig = signature.DocHash,
+                DocHashFromMessage = message.DocHash,
+                Certificate = cert == null ? null : CertificateDisplayInfo.FromRegistry(cert),
+                IsKnownCertificate = knownThumbs.Contains(signature.CertThumb, StringComparer.OrdinalIgnoreCase),
+                IsValidEnvelope = signature.IsValidEnvelope,
+                IsDocHashMatch = signature.DocHash == message.DocHash,
+                Source = file.Reason == ListLinkedFiles.InclusionReason.SignatureByHash ? SignatureSource.Hash : SignatureSource.Path,
+                FilePaths = file.FilePaths
+            });
+        }
+
+        result.Status = result.Signatures.Count == 0 ? SignatureCheckStatus.Missing
+            : result.Signatures.Any(r => r.IsValid) ? SignatureCheckStatus.Valid
+            : SignatureCheckStatus.Invalid;
+        return result;
+    }
 }
 
 /// <summary>

@@ -1,7 +1,6 @@
 using System.Collections.Immutable;
 using Seldalia.InspectorApi.Data;
 using Seldalia.InspectorApi.Services;
-using Seldalia.Latte;
 using Seldalia.Utilities;
 using Microsoft.EntityFrameworkCore;
 
@@ -44,7 +43,7 @@ namespace Seldalia.InspectorApi.Services {
                 var client = await _db.TrackedClients.Where(r => r.Id == payload.ClientId.Value).FirstOrDefaultAsync();
                 // Called with the requested id when no tracked client has it, before the client's
                 // PartnerKey is used below.
-                client.NullEntity(payload.ClientId);
+                Guard.NullEntity(client, payload.ClientId);
                 queryableNotices = queryableNotices
                 .Where(r => r.UploaderKey == client!.PartnerKey);
             }

@@ -611,7 +611,7 @@ public class ImportFiles(
         entitySet.RegistryParties.Add(buyer);
         entitySet.RegistryParties.Add(seller);
 
-        var isInvoiceTotalInverted = stagingInvoice.DocumentType is InvoiceType.StornoInvoice or InvoiceType.StornoInvoice && stagingInvoice.Totals.DocumentTotal > 0
+        var isInvoiceTotalInverted = stagingInvoice.DocumentType is EboDocumentType.CreditNote or EboDocumentType.CreditNote && stagingInvoice.Totals.DocumentTotal > 0
             ? -1
             : 1;
 

@@ -1,5 +1,4 @@
 using Seldalia.InspectorApi.Data;
-using Seldalia.WebGenerator.Attributes;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;
 

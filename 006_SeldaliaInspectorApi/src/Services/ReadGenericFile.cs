@@ -159,8 +159,8 @@ public class ReadInvoiceEmbedBytes
 
         switch (msgFormat)
         {
-            case EnvoiceMessageFormat.EinvoiceXml:
-            case EnvoiceMessageFormat.AnafXml:
+            case EnvoiceMessageFormat.UblInvoice:
+            case EnvoiceMessageFormat.UblCreditNote:
                 // noop
                 break;
             default:

@@ -71,7 +71,7 @@ namespace Seldalia.InspectorApi.Services
               MinCount = stat.CountRange?.Min ?? 1
             });
             foreach (var value in stat.Values) {
-              entities.PathValues.AddRange(new DbSchemaPathValues {
+              entities.PathValues.Add(new DbSchemaPathValues {
                 Path = path,
                 MessageId = idHash.Id,
                 Value = value

@@ -1,6 +1,4 @@
 using Seldalia.InspectorApi.Services;
-using Seldalia.InspectorApi.Services.Invoices;
-using Seldalia.InspectorResources.Invoices;
 using Seldalia.Utilities;
 using Microsoft.Extensions.Hosting;
 using Serilog;
