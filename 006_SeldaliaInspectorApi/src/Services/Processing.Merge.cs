@@ -14,6 +14,10 @@ public class MergeStagedFiles(InspectorDbContext db) {
         var tran = await db.Database.BeginTransactionAsync(ct);
 
         try {
+            // Deleted tracked files are still named by this batch's diff rows until Cleanup removes them, so
+            // foreign keys are checked at commit.
+            await db.Database.ExecuteSqlRawAsync("PRAGMA defer_foreign_keys = ON;", ct);
+
             var group = db.ImportJobs.Add(new DbImportJob {
                 SavedAt = DateTime.UtcNow
             });

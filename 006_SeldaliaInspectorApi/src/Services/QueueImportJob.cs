@@ -40,7 +40,7 @@ public class QueueImportJob(
         {
           Targets = targets,
           CorrelationId = payload.CorrelationId,
-          FoldersToWatch = dirs,
+          FoldersToWatch = payload.AddToWatched ? dirs : [],
           ExtensionFilter = payload.DirectoryExtensionFilter
         }, new ImportFiles.Settings()));
       }
