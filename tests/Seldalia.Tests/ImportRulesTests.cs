@@ -31,6 +31,16 @@ public class ImportRulesTests
         return conn;
     }
 
+    private static async Task<BufferedEntityInserter> StartInserter(SqliteConnection conn, CancellationTokenSource cts, int maxBatchSize, int delayMs, int minBatchSize)
+    {
+        var inserter = new BufferedEntityInserter(conn, new BufferedEntityInserter.Settings
+        {
+            MaxBatchSize = maxBatchSize, BufferSize = 10, MaxWriteDelay = TimeSpan.FromMilliseconds(delayMs), MinBatchSize = minBatchSize
+        }, cts);
+        await inserter.StartAsync();
+        return inserter;
+    }
+
     private static long Count(SqliteConnection conn, string table)
     {
         using var cmd = conn.CreateCommand();
@@ -61,11 +71,7 @@ public class ImportRulesTests
     {
         await using var conn = await MigratedDatabase();
         using var cts = new CancellationTokenSource();
-        var inserter = new BufferedEntityInserter(conn, new BufferedEntityInserter.Settings
-        {
-            MaxBatchSize = 3, BufferSize = 10, MaxWriteDelay = TimeSpan.FromMilliseconds(50), MinBatchSize = 100
-        }, cts);
-        await inserter.StartAsync();
+        var inserter = await StartInserter(conn, cts, maxBatchSize: 3, delayMs: 50, minBatchSize: 100);
 
         await inserter.AddAsync(StagedFile("a.xml", "h1"));
         await Task.Delay(1000);
@@ -87,11 +93,7 @@ public class ImportRulesTests
     {
         await using var conn = await MigratedDatabase();
         using var cts = new CancellationTokenSource();
-        var inserter = new BufferedEntityInserter(conn, new BufferedEntityInserter.Settings
-        {
-            MaxBatchSize = 10, BufferSize = 10, MaxWriteDelay = TimeSpan.FromMilliseconds(10), MinBatchSize = 1
-        }, cts);
-        await inserter.StartAsync();
+        var inserter = await StartInserter(conn, cts, maxBatchSize: 10, delayMs: 10, minBatchSize: 1);
 
         var broken = StagedFile("a.xml", "h1");
         broken.StagingFile!.Path = null!;
