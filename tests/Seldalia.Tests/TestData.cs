@@ -26,11 +26,11 @@ public static class TestData
         X509CertificateLoader.LoadPkcs12FromFile(Path.Combine(Dir, "certs", "seldalia-test-signer.pfx"), null);
 
     /// <summary>
-    /// An XMLDSig signature whose one reference digest is the SHA-256 of the document.
+    /// An XMLDSig signature whose one reference digest is the SHA-256 of the document, by the test signer or another.
     /// </summary>
-    public static byte[] Sign(byte[] document, string documentName)
+    public static byte[] Sign(byte[] document, string documentName, X509Certificate2? signer = null)
     {
-        using var cert = Signer();
+        using var cert = signer ?? Signer();
         var dsig = SignedXml.XmlDsigNamespaceUrl;
         var digest = Convert.ToBase64String(SHA256.HashData(document));
         var signedInfo = new XmlDocument { PreserveWhitespace = true };

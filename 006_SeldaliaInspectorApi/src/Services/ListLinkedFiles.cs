@@ -61,8 +61,8 @@ public class ListLinkedFiles(InspectorDbContext db)
                 .ToListAsync()
         );
 
-        // Builds the expected signature key for each document whose path yields an upload id;
-        // documents without one add nothing.
+        // Builds the expected signature key, a sibling of the document in its container, for each
+        // document whose path yields an upload id; documents without one add nothing.
         var projectedSigPaths = linkedDocumentsList
             .Select(r => new
             {
@@ -70,7 +70,7 @@ public class ListLinkedFiles(InspectorDbContext db)
                 UploadId = FileHelpers.ExtractUploadId(r.Path)
             })
             .Where(r => !string.IsNullOrWhiteSpace(r.UploadId))
-            .Select(r => FileHelpers.JoinKeys([r.File.Key, FileHelpers.CanonicalPathToKey($"semnatura_{r.UploadId}.xml")]))
+            .Select(r => FileHelpers.JoinKeys([..FileHelpers.SplitKey(r.File.Key).SkipLast(1), FileHelpers.CanonicalPathToKey($"semnatura_{r.UploadId}.xml")]))
             .Distinct()
             .ToList();
 

@@ -49,20 +49,20 @@ public class ReadTrackedFileBytes
             throw new Exception($"Attempt to read nested file with pathlist cnt < 2");
         }
 
-        // Ancestor keys are the key levels without the last; their Path values become the entry
-        // names to follow inside the archives, in order.
+        // Ancestor keys are the key levels without the last; the root's Path is the archive on disk,
+        // the other Path values and the file's own are the entry names to follow inside, in order.
         var ancestorKeys = pathList.Slice(0, pathList.Count - 1);
         var ancestors = await this._db.TrackedFiles.Where(r => ancestorKeys.Contains(r.Key)).ToListAsync();
 
-        using var fileStream = File.OpenRead(file.Path);
         // First throws if an ancestor key has no tracked row.
         var ancestorTrackedPathsList = ancestorKeys.Select(x => ancestors.First(r => r.Key == x)).Select(r => r.Path)
             .ToList();
+        using var fileStream = File.OpenRead(ancestorTrackedPathsList[0]);
 
         // Caps the recursion at 500 archive levels so a deeply or self-nested archive cannot
         // recurse without bound.
         var dg = new DepthGuard(500);
-        var result = ReadTrackedFileBytes.ReadFileFromNestedArchiveBytes(fileStream, ancestorTrackedPathsList, dg);
+        var result = ReadTrackedFileBytes.ReadFileFromNestedArchiveBytes(fileStream, [..ancestorTrackedPathsList.Skip(1), file.Path], dg);
 
         return FileWithContent.Create(result, Path.GetFileName(file.Path));
     }
