@@ -87,6 +87,13 @@ public class FilesSignaturesTests(SignedArchive archive) : IClassFixture<SignedA
         Assert.StartsWith("Anexa la factura", Encoding.UTF8.GetString(await archive.Render(files.Single(f => (string)f!["fileName"]! == "anexa.txt")!["readerInfo"]!)));
     }
 
+    [Fact]
+    public async Task Without_the_renderer_options_a_pdf_request_fails()
+    {
+        var meta = Uri.EscapeDataString($$"""{"messageId":{{archive.MessageId("4100000001")}},"source":2}""");
+        Assert.Equal(500, (int)(await server.Http.GetAsync($"api/files/render-generic-file?serializedFileMeta={meta}")).StatusCode);
+    }
+
     // SignatureCheckStatus: Valid = 0, Missing = 1, Invalid = 2; SignatureSource: Hash = 0, Path = 1.
     [Theory]
     [InlineData("4100000001", 0, true, true, 0)]

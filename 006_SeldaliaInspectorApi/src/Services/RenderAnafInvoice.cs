@@ -33,6 +33,9 @@ public class RenderAnafInvoice
         {
             Content = invoice.Bytes,
             MessageFormat = (EnvoiceMessageFormat)((int)msg.DocumentType == 381 ? 2 : 1),
+            UploadId = msg.UploadId,
+            DownloadId = msg.DownloadId,
+            UploadDateUtc = msg.UploadDateTime,
             IssueId = invoiceId
         }, CancellationToken.None);
         if (!render.IsSuccess || render.DownloadedFile == null)
