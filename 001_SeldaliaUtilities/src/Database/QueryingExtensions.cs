@@ -84,7 +84,8 @@ public static class QueryingExtensions
                 Type.EmptyTypes,
                 Expression.Property(null, typeof(EF), nameof(EF.Functions)),
                 propertySelector.Body,
-                Expression.Constant(pattern)),
+                Expression.Constant(pattern),
+                Expression.Constant(LikeEscapeChar.ToString())),
             parameter);
 
         return source.Where(likeExpression);

@@ -73,19 +73,20 @@ public static class InvoiceQueryBuilder
             // Wildcards typed by the user are escaped so they match literally. The surrounding %
             // signs turn the search into a "contains" match: for "123" the pattern is %123%.
             var quickSearch = $"%{payload.Filters.QuickSearch.EscapeLikePattern()}%";
+            var escape = QueryingExtensions.LikeEscapeChar.ToString();
 
             // The quick search is one OR across all nine fields, and it is ANDed with every filter
             // below.
             query = query.Where(r =>
-                EF.Functions.Like(r.Invoice.DocumentId, quickSearch)
-                || EF.Functions.Like(r.Invoice.UploadId, quickSearch)
-                || EF.Functions.Like(r.Invoice.DownloadId, quickSearch)
-                || EF.Functions.Like(r.Invoice.Buyer.FiscalId, quickSearch)
-                || EF.Functions.Like(r.Invoice.Buyer.TradeRegistryId, quickSearch)
-                || EF.Functions.Like(r.Invoice.Buyer.LegalName, quickSearch)
-                || EF.Functions.Like(r.Invoice.Seller.FiscalId, quickSearch)
-                || EF.Functions.Like(r.Invoice.Seller.TradeRegistryId, quickSearch)
-                || EF.Functions.Like(r.Invoice.Seller.LegalName, quickSearch)
+                EF.Functions.Like(r.Invoice.DocumentId, quickSearch, escape)
+                || EF.Functions.Like(r.Invoice.UploadId, quickSearch, escape)
+                || EF.Functions.Like(r.Invoice.DownloadId, quickSearch, escape)
+                || EF.Functions.Like(r.Invoice.Buyer.FiscalId, quickSearch, escape)
+                || EF.Functions.Like(r.Invoice.Buyer.TradeRegistryId, quickSearch, escape)
+                || EF.Functions.Like(r.Invoice.Buyer.LegalName, quickSearch, escape)
+                || EF.Functions.Like(r.Invoice.Seller.FiscalId, quickSearch, escape)
+                || EF.Functions.Like(r.Invoice.Seller.TradeRegistryId, quickSearch, escape)
+                || EF.Functions.Like(r.Invoice.Seller.LegalName, quickSearch, escape)
             );
         }
 
