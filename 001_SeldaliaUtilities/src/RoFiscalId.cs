@@ -72,6 +72,9 @@ public class RoFiscalId
             n = n.Substring(2);
         }
 
+        // A check digit and at most as many body digits as the control key has.
+        if (n.Length == 0 || n.Length > ControlKey.Length + 1) return false;
+
         // After reversing, the check digit comes first and the body digits line up with the
         // reversed control key starting from the right.
         var reversed = StrUtils.NaiveReverse(n);
@@ -82,7 +85,6 @@ public class RoFiscalId
         for (var i = 0; i < reversed.Length; i++)
         {
             var digit = reversed[i] - 48;
-            // The key has 9 digits, so a body longer than 9 digits runs past it and throws.
             var controlDigit = ReverseControlKey[i] - 48;
 
             total += digit * controlDigit;

@@ -17,9 +17,10 @@ namespace Seldalia.InspectorApi.Services
 
     public async Task Redo()
     {
-      // Every stored statistic is deleted before the rebuild, so the table only holds results from
+      // Every stored statistic is deleted before the rebuild, so the tables only hold results from
       // this run.
       await _db.SchemaPathStats.ExecuteDeleteAsync();
+      await _db.SchemaPathValues.ExecuteDeleteAsync();
       var idHashes = await _db.Messages.Select(r => new MessageIdHash(r.Id, r.DocHash)).ToListAsync();
       if (idHashes.Any()) {
         // Each chunk of 50 messages becomes one unit of parallel work. For example, 1,230 messages

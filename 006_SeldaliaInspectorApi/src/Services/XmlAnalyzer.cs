@@ -38,8 +38,8 @@ namespace Seldalia.InspectorApi.Services
       var text = element.HasElements ? null : element.Value.Trim();
       if (!string.IsNullOrEmpty(text)) stats.TrackPath(currentPath, 1, text);
 
-      // Track remaining child paths with 0 count at exit
-      var remainingKeys = stats.PathStats.Keys.ToList().Where(r => r != currentPath && r.StartsWith(currentPath + ".")).ToList();
+      // Track remaining child paths with 0 count at exit; deeper paths are left to the child that holds them
+      var remainingKeys = stats.PathStats.Keys.ToList().Where(r => r != currentPath && r.StartsWith(currentPath + ".") && !r[(currentPath.Length + 1)..].Contains('.')).ToList();
 
       // Clean out NS prefixes from attribute names and process them
       var allowedAttribs = new HashSet<string>();
