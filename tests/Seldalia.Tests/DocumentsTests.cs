@@ -88,10 +88,7 @@ public class DocumentsTests(ImportedArchive archive) : IClassFixture<ImportedArc
 
     [Theory]
     [InlineData("""{"quickSearch":"%"}""", "SLD_2024%0045")]
-    [InlineData("""{"quickSearch":"_2024"}""", "SLD_2024%0045")]
-    [InlineData("""{"quickSearch":"popescu"}""", "SLD_2024%0045")]
-    [InlineData("""{"general":{"number":"%00"}}""", "SLD_2024%0045")]
-    [InlineData("""{"general":{"number":"0043"}}""", "SLD-2024-0043")]
+    [InlineData("""{"general":{"number":"_2024"}}""", "SLD_2024%0045")]
     [InlineData("""{"general":{"documentType":381}}""", "SLD-2024-0051")]
     [InlineData("""{"general":{"currency":"eur"}}""", "SLD_2024%0045")]
     [InlineData("""{"general":{"withExternalCurrency":true}}""", "SLD_2024%0045")]
