@@ -9,13 +9,14 @@ namespace Seldalia.InspectorApi;
 public static partial class FileHelpers
 {
     /// <summary>
-    /// Returns a full, lowercased path with exactly one trailing separator. Roots are kept as they
+    /// Returns a full path with exactly one trailing separator, lowercased on Windows only, where case
+    /// does not matter (elsewhere it is the folder that gets watched). Roots are kept as they
     /// are. For example, "C:\Data\\" becomes "c:\data\" and "C:\" stays "c:\".
     /// </summary>
     public static string GetNormalizedDirectory(string path) {
         ArgumentNullException.ThrowIfNull(path);
         
-        var normalized = Path.GetFullPath(path).ToLowerInvariant();
+        var normalized = OperatingSystem.IsWindows() ? Path.GetFullPath(path).ToLowerInvariant() : Path.GetFullPath(path);
         while (Path.EndsInDirectorySeparator(normalized) && Path.GetPathRoot(normalized) != normalized) {
             normalized = Path.TrimEndingDirectorySeparator(normalized);
         }

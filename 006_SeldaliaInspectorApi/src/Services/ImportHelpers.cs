@@ -31,7 +31,7 @@ public class ImportHelpers
 
             // A file given directly is accepted whatever its extension; only files found by
             // walking a directory are filtered.
-            if (File.Exists(key))
+            if (File.Exists(path))
             {
                 hashSet.Add(key, path);
                 continue;

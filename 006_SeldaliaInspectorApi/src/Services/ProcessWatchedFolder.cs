@@ -188,12 +188,11 @@ public class ReconcileWatchedFolders
             // Files currently on disk that pass the extension filter; a tracked file absent here
             // counts as deleted.
             var allowedFilesOnDisk = ImportHelpers.GetTargets(new List<string>() { target.Path }, target.ExtensionFilter)
-                .Select(r => FileHelpers.GetCanonicalPath(r))
-                .ToHashSet();
+                .ToDictionary(r => FileHelpers.GetCanonicalPath(r));
 
             foreach (var fileOnDisk in filesOnDisk)
             {
-                if (allowedFilesOnDisk.Contains(FileHelpers.GetCanonicalPath(fileOnDisk.Path)))
+                if (allowedFilesOnDisk.ContainsKey(FileHelpers.GetCanonicalPath(fileOnDisk.Path)))
                 {
                     var lastWrite = File.GetLastWriteTimeUtc(fileOnDisk.Path);
                     // Any difference in UTC write time counts as a change, including a tracked
@@ -211,7 +210,7 @@ public class ReconcileWatchedFolders
 
             // Allowed files on disk with no tracked row are new, and they are queued along with
             // changed files.
-            var missingFiles = allowedFilesOnDisk.Except(diskPaths).ToList();
+            var missingFiles = allowedFilesOnDisk.Where(r => !diskPaths.Contains(r.Key)).Select(r => r.Value).ToList();
             filesChanged.AddRange(missingFiles);
         }
 
