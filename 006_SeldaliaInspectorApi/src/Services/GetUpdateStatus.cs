@@ -11,14 +11,16 @@ public class GetUpdateStatus
 {
     private readonly IFusionCache _cache;
     private readonly ManageAppSettings _manageAppSettings;
+    private readonly string _updateServerUrl;
 
     private const string UpdateServerUrl = "https://updates.vendor.example";
     private const string CacheKey = "update_status";
 
-    public GetUpdateStatus(IFusionCache cache, ManageAppSettings manageAppSettings)
+    public GetUpdateStatus(IFusionCache cache, ManageAppSettings manageAppSettings, IConfiguration configuration)
     {
         this._cache = cache;
         this._manageAppSettings = manageAppSettings;
+        this._updateServerUrl = configuration["UpdateServerUrl"] ?? UpdateServerUrl;
     }
 
     /// <summary>
@@ -39,13 +41,13 @@ public class GetUpdateStatus
     private async Task<UpdateStatus> GetFresh(string currentVersion)
     {
         var installId = await this._manageAppSettings.GetInstallId();
-        // The machine id is null when the registry value is missing.
-        var machineId = Registry.GetValue(
+        // The machine id is null when the registry value is missing or there is no registry.
+        var machineId = OperatingSystem.IsWindows() ? Registry.GetValue(
             @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Cryptography",
             "MachineGuid",
             null
-        )?.ToString();
-        var updateInfo = await new Url(UpdateServerUrl)
+        )?.ToString() : null;
+        var updateInfo = await new Url(this._updateServerUrl)
             .AppendPathSegment("versions/check-for-updates")
             .SetQueryParam("version", currentVersion)
             .SetQueryParam("channel", "prod")
