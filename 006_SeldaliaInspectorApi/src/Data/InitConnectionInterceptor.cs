@@ -22,4 +22,10 @@ public class InitConnectionInterceptor : IDbConnectionInterceptor
             """;
         setFsync.ExecuteNonQuery();
     }
+
+    public Task ConnectionOpenedAsync(DbConnection connection, ConnectionEndEventData eventData, CancellationToken cancellationToken = default)
+    {
+        ConnectionOpened(connection, eventData);
+        return Task.CompletedTask;
+    }
 }
