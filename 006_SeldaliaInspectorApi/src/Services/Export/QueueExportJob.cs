@@ -106,7 +106,7 @@ public class QueueExportJob(
 
         try
         {
-            var fullPath = Path.GetFullPath(path);
+            var fullPath = Path.GetFullPath(investPath);
             if (!Path.IsPathRooted(fullPath))
             {
                 return null;
