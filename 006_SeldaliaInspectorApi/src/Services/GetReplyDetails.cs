@@ -26,7 +26,7 @@ public class GetReplyDetails
         ReplyTargetInvoiceInfo? targetInvoice = null;
         // The target invoice is matched by upload id; when none matches, TargetInvoice stays null
         // rather than failing.
-        var dbTarget = await _db.DocInvoices.AsNoTracking().Where(r => r.UploadId == dbReply.TargetUploadId).FirstOrDefaultAsync();
+        var dbTarget = await _db.DocInvoices.AsNoTracking().Where(r => r.UploadId != null && r.UploadId == dbReply.TargetUploadId).FirstOrDefaultAsync();
         if (dbTarget != null)
         {
             // FirstAsync throws when no registry variant has the invoice's seller or buyer hash,
