@@ -66,6 +66,9 @@ public class ImporterProgressStore
             _ => throw new InvalidOperationException("Job not found"),
             (_, currentJob) =>
             {
+                if (currentJob.Status == ImporterJobStatus.Faulted)
+                    return currentJob;
+
                 return currentJob with { Status = ImporterJobStatus.Merging, MergingAt = DateTime.UtcNow };
             });
     }
