@@ -32,7 +32,7 @@ public class MergeStagedFiles(InspectorDbContext db) {
             // Vacuum when the batch is large compared to what is tracked. For example, 2500 staged
             // against 10000 tracked gives 0.25, which is above 0.2, so it vacuums. An empty
             // tracked table vacuums once more than 1000 files are staged.
-            bool shouldVacuum = existingFiles == 0 && stagingCount > 1000 || stagingCount / (existingFiles * 1.0) > 0.2;
+            bool shouldVacuum = existingFiles == 0 ? stagingCount > 1000 : stagingCount / (existingFiles * 1.0) > 0.2;
             var groupId = group.Entity.Id;
 
             // GenerateInstructions only writes diff rows. ApplyInstructions reads them, so it must
