@@ -315,6 +315,7 @@ WHERE spm.upload_id = stt.target_upload_id
         await db.StagingMessages.Where(r => r.CorrelationId == correlationId).ExecuteDeleteAsync(ct);
         await db.StagingFiles.Where(r => r.CorrelationId == correlationId).ExecuteDeleteAsync(ct);
         await db.StagingSignatures.Where(r => r.CorrelationId == correlationId).ExecuteDeleteAsync(ct);
+        await db.StagingFileErrors.Where(r => r.CorrelationId == correlationId).ExecuteDeleteAsync(ct);
     }
 
     public async Task UpdateStats(bool shouldVacuum) {
