@@ -94,9 +94,13 @@ public class FileWatcherProcess(IServiceProvider serviceProvider) : IHostedServi
                 watcher.Deleted += OnFileChanged;
                 watcher.Renamed += OnFileRenamed;
 
-                // TryAdd ignores a duplicate path, so the second watcher for the same path is left
-                // running but untracked.
-                _watchers.TryAdd(target.Path, watcher);
+                // TryAdd refuses a duplicate path; the second watcher for the same path is then
+                // disposed, so none is left running untracked.
+                if (!_watchers.TryAdd(target.Path, watcher))
+                {
+                    watcher.Dispose();
+                    continue;
+                }
                 Log.Information("Started watching folder: {Folder}", target.Path);
             }
             catch (Exception ex)
