@@ -16,6 +16,8 @@ public class Program
         
         var result = Parser.Default.ParseArguments<AppArguments>(args);
         var options = result.Value;
+        if (options == null)
+            return result.Errors.IsHelp() || result.Errors.IsVersion() ? 0 : 1;
         // Trims the quotes a caller may leave around paths that contain spaces.
         options.JasperDir = options.JasperDir?.Trim('"');
         options.JreDir = options.JreDir?.Trim('"');
