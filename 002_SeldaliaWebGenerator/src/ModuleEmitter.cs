@@ -306,7 +306,7 @@ public class ModuleEmitter(TypeWalker walker, IOptions<WebGeneratorOptions> opti
             var actionPath = _options.Value.RemovePathLeadingSlashes ? action.Path.TrimStart('/') : action.Path;
             
             js.Return(queryParams.Any() ? 
-                JS.Call("composeUrl", actionPath, JS.Object(queryParams.ToDictionary(x => x.Name, x => JS.Identifier(x.Name)))) : 
+                JS.Call("composeUrl", actionPath, JS.Object(queryParams.ToDictionary(x => x.Name, x => JS.Identifier(CleanParamName(x.Name))))) : 
                 actionPath);
         }, "}\n");
 
@@ -334,13 +334,13 @@ public class ModuleEmitter(TypeWalker walker, IOptions<WebGeneratorOptions> opti
             object args = action.Parameters.Count switch
             {
                 0 => null,
-                1 => JS.Identifier(action.Parameters.First().Name),
+                1 => JS.Identifier(CleanParamName(action.Parameters.First().Name)),
                 _ => JS.Raw("{" + string.Join(", ", action.Parameters.Select(r => CleanParamName(r.Name))) + "}")
             };
 
             var call = JS.AsyncCall(clientMethod, 
                 JS.Call(urlMethod, args),
-                body == null ? null : JS.Identifier(body.Name));
+                body == null ? null : JS.Identifier(CleanParamName(body.Name)));
 
             if (returnType == BasicType.Null)
             {
