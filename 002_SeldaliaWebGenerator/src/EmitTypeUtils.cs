@@ -19,7 +19,8 @@ public static class EmitTypeUtils
                 cs = $"{GetTypeCallSite(nullableType.UnderlyingType)} | null";
                 break;
             case ArrayType arrayType:
-                cs = GetTypeCallSite(arrayType.EntryType) + "[]";
+                // A nullable entry is a union, so it is parenthesised for the suffix to apply to it all.
+                cs = arrayType.EntryType is NullableType ? $"({GetTypeCallSite(arrayType.EntryType)})[]" : GetTypeCallSite(arrayType.EntryType) + "[]";
                 break;
             case DictionaryType dictionaryType:
                 cs = $"Record<{GetTypeCallSite(dictionaryType.KeyType)}, {GetTypeCallSite(dictionaryType.ValueType)}>";
