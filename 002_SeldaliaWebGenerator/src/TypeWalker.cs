@@ -130,9 +130,9 @@ public class TypeWalker
 			);
 		}
 	
-		// Generic dictionaries must be checked before the IEnumerable case, because every
-		// dictionary is also enumerable.
-		if (type.IsGenericType && type.IsAssignableTo(typeof(System.Collections.IDictionary))) {
+		// Generic dictionaries and the generic dictionary interfaces must be checked before the
+		// IEnumerable case, because every dictionary is also enumerable.
+		if (type.IsGenericType && (type.IsAssignableTo(typeof(System.Collections.IDictionary)) || type.GetGenericTypeDefinition() == typeof(IDictionary<,>) || type.GetGenericTypeDefinition() == typeof(IReadOnlyDictionary<,>))) {
 			var keyType = ProcessType(type.GetGenericArguments()[0], depthGuard);
 			var valueType = ProcessType(type.GetGenericArguments()[1], depthGuard);
 			
