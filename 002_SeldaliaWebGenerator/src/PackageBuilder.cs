@@ -94,6 +94,7 @@ public class PackageBuilder(TypeWalker walker, PathFinderFactory pathFinderFacto
 
             typesModule.Definitions.AddRange(instructions.SharedModuleInstructions.Definitions);
             typesModule.RequiredTypes.AddRange(instructions.SharedModuleInstructions.DirectDependencies);
+            typesModule.PackageImports.AddRange(instructions.SharedModuleInstructions.PackageImports);
             modules.Add(typesModule);
         }
 
@@ -323,6 +324,10 @@ public class TypeDefinitionTracker
         // shared stuff
         var sharedDeps = allLocals.Where(r => r.FromDependency == null && r.RequiredForTypes.Any(x => sharedDefs.Contains(x))).Select(r => r.Type).ToList();
         instruct.SharedModuleInstructions.DirectDependencies.AddRange(sharedDeps);
+        // Dependency types that the shared definitions refer to are imported into types.ts.
+        instruct.SharedModuleInstructions.PackageImports.AddRange(allDefinables
+            .Where(r => r.FromDependency != null && r.RequiredForTypes.Any(x => sharedDefs.Contains(x)))
+            .Select(r => new PackageImport { PackageId = r.FromDependency!.PackageId, Type = r.Type }));
 
         foreach (var module in _modules)
         {
