@@ -13,9 +13,10 @@ public class ApiInspector
 {
 	
 	/// <summary>
-	/// Any parameter whose source is not in this list is rejected further down.
+	/// Any parameter whose source is not in this list is rejected further down; these are the
+	/// sources MapBindingSource can map.
 	/// </summary>
-	private readonly List<BindingSource> _knownSources = [ BindingSource.Form, BindingSource.Query, BindingSource.FormFile, BindingSource.Path, BindingSource.Body];
+	private readonly List<BindingSource> _knownSources = [ BindingSource.Query, BindingSource.Body];
 	/// <summary>
 	/// Form, Path and the other blocked sources are rejected before the mixed-source check, so the
 	/// warning names the first blocked parameter found.
@@ -87,7 +88,7 @@ public class ApiInspector
 			var distinctTypes = descriptor.ParameterDescriptions.Select(r => r.Source).Distinct().ToList();
 			if (endpointType != EndpointType.UrlOnly && distinctTypes.Count > 1) {
 				var types = String.Join(", ", distinctTypes.Select(r => r.DisplayName));
-				_warningStore.Add($"Skipping descriptor {descriptor.RelativePath}, multiple sources: [${types}]");
+				_warningStore.Add($"Skipping descriptor {descriptor.RelativePath}, multiple sources: [{types}]");
 				continue;
 			}
 
@@ -148,8 +149,8 @@ public class ApiInspector
 	}
 
 	/// <summary>
-	/// Only Body and Query get through the earlier checks unless an endpoint is UrlOnly, in which
-	/// case any other source throws here.
+	/// Only Body and Query get through the earlier checks, UrlOnly endpoints included, so any other
+	/// source throws here.
 	/// </summary>
 	private BindingType MapBindingSource(BindingSource bs)
 	{
