@@ -91,7 +91,7 @@ namespace Seldalia.Utilities
         {
             if (str == null)
             {
-                throw new ArgumentNullException();
+                return null;
             }
 
             string v = str.NormalizeSpaces().Trim();
@@ -228,7 +228,7 @@ namespace Seldalia.Utilities
                     }
                 }
 
-                return original.Truncate(maxLength);
+                return result.Truncate(maxLength);
             }
             else
             {

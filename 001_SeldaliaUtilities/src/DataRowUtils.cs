@@ -11,7 +11,7 @@ namespace Seldalia.Utilities
             {
                 object? val = row[key];
 
-                if (val is Double)
+                if (val is Double or Single)
                 {
                     //HACK: Single and Double are seen as COALESCE data return columns by the provider.
                     return val.ToString();

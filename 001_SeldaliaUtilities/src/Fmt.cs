@@ -24,7 +24,7 @@ public static class Fmt
     public static string NumAbbrev(decimal number)
     {
         // Digits fall as the value grows against its unit: under 1 unit two, under 10 units one,
-        // else none. The signed number is passed, so negatives always get two.
+        // else none. The absolute value is passed, so negatives get the digits of their positive.
         int getPrecision(decimal curr, int threshold)
         {
             if (curr < threshold) return 2;
@@ -45,16 +45,16 @@ public static class Fmt
             {
                 // Inside the lambda-free body "precision" is the named argument of Num, not a
                 // variable of this method.
-                return Num(number / 1_000_000_000, precision: getPrecision(number, 1000000000)) + "B";
+                return Num(number / 1_000_000_000, precision: getPrecision(abs, 1000000000)) + "B";
             }
             else
             {
-                return Num(number / 1000000, precision: getPrecision(number, 1000000)) + "M";
+                return Num(number / 1000000, precision: getPrecision(abs, 1000000)) + "M";
             }
         }
         else if (abs > 500)
         {
-            return Num(number / 1_000, precision: getPrecision(number, 1000)) + "K";
+            return Num(number / 1_000, precision: getPrecision(abs, 1000)) + "K";
         }
         else
         {
@@ -81,10 +81,10 @@ public static class Fmt
 
         var deStr = " de ";
 
-        // Romanian puts "de" before the noun only when the last two digits are 20 or more, e.g. 5
-        // ani, 25 de ani, 105 ani. A negative count has a remainder of 20 or less, so it never
+        // Romanian puts "de" before the noun from 20 up, unless the last two digits are 01 to 19,
+        // e.g. 5 ani, 20 de ani, 100 de ani, 105 ani. A negative count is under 20, so it never
         // gets "de".
-        if (count % 100 <= 20)
+        if (count < 20 || count % 100 is > 0 and < 20)
         {
             deStr = " ";
         }

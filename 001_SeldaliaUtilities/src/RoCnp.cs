@@ -53,20 +53,21 @@ public class RoCnp
         // both gender and century.
         var keyChar = str[^13];
         var genderCode = int.Parse(keyChar.ToString());
+        if (genderCode == 0) return false;
         var year = int.Parse(str.Substring(1, 2));
         var month = int.Parse(str.Substring(3, 2));
         var day = int.Parse(str.Substring(5, 2));
         var countyCode = int.Parse(str.Substring(7, 2));
         var sequenceNumber = int.Parse(str.Substring(9, 3));
 
-        // Digits 7 and 8 leave the two-digit year as it stands, with no century added.
+        // Digits 7, 8 and 9 carry no century; the year is taken as 19xx.
         var foundCentury = genderCode switch
         {
             1 or 2 => 1900 + year,
             3 or 4 => 1800 + year,
             5 or 6 => 2000 + year,
-            7 or 8 => year,
-            9 => year,
+            7 or 8 => 1900 + year,
+            9 => 1900 + year,
             _ => throw new Exception($"Invalid gender code: {genderCode}")
         };
         var isDateValid = IsValidDate(foundCentury, month, day);

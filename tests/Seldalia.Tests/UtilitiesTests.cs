@@ -26,7 +26,8 @@ public class UtilitiesTests
     [Theory]
     [InlineData("  RO  18547290 ", "18547290")]
     [InlineData(" RO  18547291", "RO 18547291")]
-    public void NormalizeFiscalIdentifier_StripsPrefixOfValidIds_AndPassesOthersThrough(string input, string expected)
+    [InlineData(null, null)]
+    public void NormalizeFiscalIdentifier_StripsPrefixOfValidIds_AndPassesOthersThrough(string? input, string? expected)
     {
         Assert.Equal(expected, BizUtils.NormalizeFiscalIdentifier(input));
     }
@@ -34,6 +35,7 @@ public class UtilitiesTests
     [Theory]
     [InlineData("1850315400010", 1985, 3, 15, RoCnp.GenderType.Male, 40)]
     [InlineData("600 0229 123455", 2000, 2, 29, RoCnp.GenderType.Female, 12)]
+    [InlineData("7850315400011", 1985, 3, 15, RoCnp.GenderType.Male, 40)] // foreign resident: no century digit
     public void Cnp_ValidNumber_YieldsBirthDateGenderAndCounty(string input, int y, int m, int d, RoCnp.GenderType gender, int county)
     {
         var cnp = RoCnp.Parse(input);
@@ -47,6 +49,7 @@ public class UtilitiesTests
     [InlineData("1850315400011")] // wrong control digit
     [InlineData("1850230400014")] // control digit right, but 30 February
     [InlineData("185031540001")]  // 12 digits
+    [InlineData("0850315400019")] // control digit right, but first digit 0
     public void Cnp_Invalid_IsRejected(string input)
     {
         Assert.False(RoCnp.TryParse(input, out _));
@@ -91,6 +94,7 @@ public class UtilitiesTests
     [InlineData("Plată; factura?  nr.\t12 din mai", 20, BankTextType.Generic, "Plata, factura nr. 1")]
     [InlineData("FACT 123 / 2024", 100, BankTextType.Invoice, "FACT123/2024")]
     [InlineData("EXEMPLU COMERT S.R.L.", 16, BankTextType.CompanyName, "EXEMPLU COMERT")]
+    [InlineData("Firmă; Exemplu SRL", 10, BankTextType.CompanyName, "Firma, Exe")]
     public void CleanAndFitBankString_CleansAndFitsByTextType(string input, int max, BankTextType type, string expected)
     {
         Assert.Equal(expected, BizUtils.CleanAndFitBankString(input, max, type));
@@ -103,6 +107,23 @@ public class UtilitiesTests
     public void ExtractTradeRegistryId_FindsOldOrNewFormat(string raw, string? expected)
     {
         Assert.Equal(expected, BizUtils.ExtractTradeRegistryId(raw));
+    }
+
+    [Theory]
+    [InlineData(20, "20 de ani")]
+    [InlineData(100, "100 de ani")]
+    public void Counted_PutsDeFromTwentyUp_UnlessLastTwoDigitsAre01To19(int count, string expected)
+    {
+        Assert.Equal(expected, Fmt.Counted(count, "an", "ani"));
+    }
+
+    [Fact]
+    public void ReadStr_GivesSingleColumnsAsText()
+    {
+        var table = new System.Data.DataTable();
+        table.Columns.Add("n", typeof(float));
+
+        Assert.Equal("2", table.Rows.Add(2f).ReadStr("n"));
     }
 
     [Theory]
