@@ -52,7 +52,8 @@ namespace Seldalia.Utilities
 
         public static byte[] ReadBytes(Assembly asm, string path)
         {
-            return GetStream(asm, path).ReadFully();
+            using var stream = GetStream(asm, path);
+            return stream.ReadFully();
         }
 
         /// <summary>

@@ -52,7 +52,7 @@ public abstract class UnionInheritanceConverter<TRoot> : JsonConverter
 
     protected Type GetDiscriminatorType(JObject jObject, Type objectType, string discriminatorValue)
     {
-        if (!_discriminatedTypes.ContainsKey(discriminatorValue))
+        if (discriminatorValue is null || !_discriminatedTypes.ContainsKey(discriminatorValue))
         {
             throw new Exception($"Could not find subclass for discriminator {discriminatorValue}");
         }

@@ -27,9 +27,12 @@ namespace Seldalia.WebGenerator
             _tokens.Push(token);
             
             // Depth and token are pushed before the check, so the message shows the token that
-            // went over, but the stack stays one deep until the handler that threw is disposed.
+            // went over; they are popped again before the throw, as the handler that threw is never
+            // disposed.
             if (_depth <= _limit) return;
-            throw new InvalidOperationException($"Depth limit of {_limit} exceeded. \n Current stack: {string.Join(" -> ", _tokens)}");
+            var message = $"Depth limit of {_limit} exceeded. \n Current stack: {string.Join(" -> ", _tokens)}";
+            ExitInternal();
+            throw new InvalidOperationException(message);
         }
 
         void ExitInternal()
