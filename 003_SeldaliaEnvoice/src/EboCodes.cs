@@ -117,7 +117,7 @@ public class EboVatCategory
         new() { Code = "AE", DescriptionRo = "TVA cu taxare inversă", DescriptionEn = "VAT Reverse Charge" };
 
     public static readonly EboVatCategory Exempt = new()
-        { Code = "E", DescriptionRo = "Nu face obiectul TVA", DescriptionEn = "Exempt from Tax" };
+        { Code = "E", DescriptionRo = "Scutit de TVA", DescriptionEn = "Exempt from Tax" };
 
     public static readonly EboVatCategory Standard = new()
         { Code = "S", DescriptionRo = "Cota normală și cota redusă a TVA", DescriptionEn = "Standard rate" };

@@ -281,7 +281,7 @@ public class EboInvoice
                 OrderSellerReference = ublInvoice.OrderReference?.SalesOrderID.Value?.Trim(),
                 PaymentTermsNote = ublInvoice.PaymentTerms?.FirstOrDefault()?.Note?.FirstOrDefault()?.Value?.Trim(),
 
-                Notes = ublInvoice.Note?.Select(x => x.Value.Trim()).ToList() ?? new List<string>(),
+                Notes = ublInvoice.Note?.Where(r => !r.Value.IsNullOrWhitespace()).Select(x => x.Value.Trim()).ToList() ?? new List<string>(),
                 InvoicePeriod = ublInvoice.InvoicePeriod.Select(x => EboInvoicePeriod.FromUbl(x)).FirstOrDefault(),
 
                 AdditionalDocuments = ublInvoice.AdditionalDocumentReference?

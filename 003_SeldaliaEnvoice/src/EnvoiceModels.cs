@@ -125,7 +125,7 @@ public class EboDocumentReferenceWithAttachment : EboDocumentReference
             {
                 Value = eboDoc.Id.Id
             },
-            DocumentTypeCode = new CodeType
+            DocumentTypeCode = eboDoc.TypeCode == null ? null : new CodeType
             {
                 Value = eboDoc.TypeCode
             },
