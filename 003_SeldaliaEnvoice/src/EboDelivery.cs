@@ -22,4 +22,25 @@ public class EboDelivery
     Address = deliveryType.__DeliveryLocation?.__Address == null ? null :  EboAddress.FromUbl(deliveryType.DeliveryLocation.Address),
     PartyName = deliveryType.DeliveryParty?.PartyName?.FirstOrDefault()?.Name?.Value?.Trim()
   };
+
+  /// <summary>
+  /// Writes the delivery back as UBL; parts that are null stay absent.
+  /// </summary>
+  public static DeliveryType ToUbl(EboDelivery eboDelivery) => new()
+  {
+    ActualDeliveryDate = eboDelivery.DeliveryDate?.ToDateTime(),
+    DeliveryLocation = eboDelivery.Address is null ? null : new()
+    {
+      Address = new()
+      {
+        StreetName = eboDelivery.Address.StreetName,
+        AdditionalStreetName = eboDelivery.Address.AdditionalStreetName,
+        CityName = eboDelivery.Address.CityName,
+        PostalZone = eboDelivery.Address.PostalZone,
+        CountrySubentity = eboDelivery.Address.CountrySubentity,
+        Country = new() { IdentificationCode = eboDelivery.Address.CountryCode }
+      }
+    },
+    DeliveryParty = eboDelivery.PartyName is null ? null : new() { PartyName = [new() { Name = eboDelivery.PartyName }] }
+  };
 }

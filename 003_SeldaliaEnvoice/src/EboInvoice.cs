@@ -366,6 +366,15 @@ public class EboInvoice
             DueDate = ebo.Invoice.DueDate?.ToDateTime(),
 
             BuyerReference = ebo.Invoice.BuyerReference,
+            AccountingCost = ebo.Invoice.AccountingReference,
+
+            OrderReference = ebo.Invoice.OrderBuyerReference is not null || ebo.Invoice.OrderSellerReference is not null
+            ? new() { ID = ebo.Invoice.OrderBuyerReference, SalesOrderID = ebo.Invoice.OrderSellerReference }
+            : null,
+
+            ProjectReference = ebo.Invoice.ProjectReference is not null
+            ? new() { new() { ID = ebo.Invoice.ProjectReference } }
+            : null,
 
             ContractDocumentReference = ebo.Invoice.ContractReference is not null
             ? new() { new() { ID = ebo.Invoice.ContractReference } }
@@ -411,6 +420,10 @@ public class EboInvoice
             {
                 Party = EboParty.ToUbl(ebo.Invoice.Buyer)
             },
+
+            Delivery = ebo.Invoice.Delivery is not null
+            ? new() { EboDelivery.ToUbl(ebo.Invoice.Delivery) }
+            : null,
 
             PaymentMeans = ebo.Invoice.PaymentMeans == null || !ebo.Invoice.PaymentMeans.Any()
             ? null

@@ -55,6 +55,15 @@ public class EboInvoiceLine
     Note = string.IsNullOrWhiteSpace(eboLine.Note) ? null : [new() {Value = eboLine.Note!}],
     InvoicedQuantity = new() { Value = eboLine.InvoicedQuantity.Value, unitCode = eboLine.InvoicedQuantity.Code },
     LineExtensionAmount = EboCurrencyAmount.ToUbl(eboLine.LineAmount),
+    AccountingCost = eboLine.AccountingReference,
+    InvoicePeriod = eboLine.InvoicePeriod is null ? null : [EboInvoicePeriod.ToUbl(eboLine.InvoicePeriod)],
+    OrderLineReference = eboLine.OrderLineReference is null ? null : [new() { LineID = eboLine.OrderLineReference }],
+    DocumentReference = eboLine.ObjectReference is null ? null : [new()
+    {
+      ID = new() { Value = eboLine.ObjectReference.Id.Id, schemeID = eboLine.ObjectReference.Id.Scheme },
+      DocumentTypeCode = eboLine.ObjectReference.TypeCode,
+      DocumentDescription = eboLine.ObjectReference.Description is null ? null : [new() { Value = eboLine.ObjectReference.Description }]
+    }],
     AllowanceCharge = eboLine.AllowanceCharges.Select(r => EboAllowanceCharge.ToUbl(r)).ToList(),
     Item = new()
     {

@@ -182,4 +182,26 @@ public class EnvoiceTests
         var creditNote = EboParser.ParseCreditNote(Ubl("credit-note.xml"));
         Assert.Throws<EnumNotSupportedException<EnvoiceMessageFormat>>(() => EboParser.SerializeInvoice(creditNote));
     }
+
+    [Fact]
+    public void SerializeInvoice_KeepsOrderProjectAccountingDeliveryAndLineReferences()
+    {
+        var source = Encoding.UTF8.GetString(Ubl("invoice.xml"))
+            .Replace("<cbc:ID>PO-778</cbc:ID>", "<cbc:ID>PO-778</cbc:ID><cbc:SalesOrderID>SO-9</cbc:SalesOrderID>")
+            .Replace("<cbc:BuyerReference>", "<cbc:AccountingCost>CC-7</cbc:AccountingCost><cbc:BuyerReference>")
+            .Replace("<cac:AccountingSupplierParty>", "<cac:ProjectReference><cbc:ID>PRJ-3</cbc:ID></cac:ProjectReference><cac:AccountingSupplierParty>")
+            .Replace("<cac:PaymentMeans>", "<cac:Delivery><cbc:ActualDeliveryDate>2024-03-10</cbc:ActualDeliveryDate></cac:Delivery><cac:PaymentMeans>")
+            .Replace("<cbc:LineExtensionAmount currencyID=\"RON\">300.00</cbc:LineExtensionAmount>", "<cbc:LineExtensionAmount currencyID=\"RON\">300.00</cbc:LineExtensionAmount><cbc:AccountingCost>CC-8</cbc:AccountingCost>"
+                + "<cac:InvoicePeriod><cbc:StartDate>2024-03-01</cbc:StartDate></cac:InvoicePeriod><cac:OrderLineReference><cbc:LineID>4</cbc:LineID></cac:OrderLineReference>"
+                + "<cac:DocumentReference><cbc:ID schemeID=\"AAA\">OBJ-1</cbc:ID><cbc:DocumentTypeCode>130</cbc:DocumentTypeCode></cac:DocumentReference>");
+        var root = XDocument.Parse(EboParser.SerializeInvoice(EboParser.ParseInvoice(Encoding.UTF8.GetBytes(source)))).Root!;
+        string? V(XElement e, string cac, string cbc) => (string?)(cac == "" ? e : e.Element(XName.Get(cac, Cac)))?.Element(XName.Get(cbc, Cbc));
+
+        Assert.Equal(("PO-778", "SO-9", "PRJ-3", "CC-7", "2024-03-10"),
+            (V(root, "OrderReference", "ID"), V(root, "OrderReference", "SalesOrderID"), V(root, "ProjectReference", "ID"), V(root, "", "AccountingCost"), V(root, "Delivery", "ActualDeliveryDate")));
+        var line = root.Elements(XName.Get("InvoiceLine", Cac)).Last();
+        Assert.Equal(("CC-8", "2024-03-01", "4", "OBJ-1", "130"),
+            (V(line, "", "AccountingCost"), V(line, "InvoicePeriod", "StartDate"), V(line, "OrderLineReference", "LineID"), V(line, "DocumentReference", "ID"), V(line, "DocumentReference", "DocumentTypeCode")));
+        Assert.Equal("AAA", (string?)line.Element(XName.Get("DocumentReference", Cac))?.Element(XName.Get("ID", Cbc))?.Attribute("schemeID"));
+    }
 }
