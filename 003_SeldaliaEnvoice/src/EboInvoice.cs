@@ -158,8 +158,8 @@ public class EboInvoice
 
     /// <summary>
     /// Maps a UBL invoice into the internal model and collects its embedded attachments separately.
-    /// ID, IssueDate, InvoiceTypeCode, DocumentCurrencyCode, both parties, AllowanceCharge and
-    /// InvoiceLine are dereferenced without null checks, so a document without them throws. Text
+    /// ID, IssueDate, InvoiceTypeCode, DocumentCurrencyCode, both parties and InvoiceLine are
+    /// dereferenced without null checks, so a document without them throws. Text
     /// values are trimmed, notes that are empty or whitespace are dropped, and for repeated UBL
     /// elements such as project, contract, payment terms, period and delivery only the first one is
     /// kept.
@@ -197,7 +197,7 @@ public class EboInvoice
                 ContractReference = ublInvoice.ContractDocumentReference?.FirstOrDefault()?.ID?.Value?.Trim(),
                 OrderBuyerReference = ublInvoice.OrderReference?.ID.Value?.Trim(),
                 AccountingReference = ublInvoice.AccountingCost?.Value?.Trim(),
-                OrderSellerReference = ublInvoice.OrderReference?.SalesOrderID.Value?.Trim(),
+                OrderSellerReference = ublInvoice.OrderReference?.SalesOrderID?.Value?.Trim(),
                 PaymentTermsNote = ublInvoice.PaymentTerms?.FirstOrDefault()?.Note?.FirstOrDefault()?.Value?.Trim(),
                 Notes = ublInvoice.Note?
                     .Where(r => !r.Value.IsNullOrWhitespace())
@@ -227,9 +227,9 @@ public class EboInvoice
                     currencyCode
                 ),
 
-                AllowanceCharges = ublInvoice.AllowanceCharge
+                AllowanceCharges = ublInvoice.AllowanceCharge?
                     .Select(x => EboAllowanceCharge.FromUbl(x))
-                    .ToList(),
+                    .ToList() ?? new List<EboAllowanceCharge>(),
 
                 Lines = ublInvoice.InvoiceLine
                     .Select(r => EboInvoiceLine.FromUbl(r))
@@ -247,8 +247,7 @@ public class EboInvoice
     /// Maps a UBL credit note into the same internal model as an invoice. SourceFormat records the
     /// credit note origin, and that origin is what later blocks ToInvoiceUbl. As with invoices,
     /// only the first of each repeated reference, period and delivery element is kept.
-    /// InvoicePeriod, PaymentMeans, AllowanceCharge and CreditNoteLine are dereferenced without
-    /// null checks.
+    /// CreditNoteLine is dereferenced without a null check.
     /// </summary>
     public static EboInvoiceWithFiles FromUbl(
         CreditNoteType ublInvoice)
@@ -278,11 +277,11 @@ public class EboInvoice
                 ContractReference = ublInvoice.ContractDocumentReference?.FirstOrDefault()?.ID?.Value?.Trim(),
                 OrderBuyerReference = ublInvoice.OrderReference?.ID.Value?.Trim(),
                 AccountingReference = ublInvoice.AccountingCost?.Value?.Trim(),
-                OrderSellerReference = ublInvoice.OrderReference?.SalesOrderID.Value?.Trim(),
+                OrderSellerReference = ublInvoice.OrderReference?.SalesOrderID?.Value?.Trim(),
                 PaymentTermsNote = ublInvoice.PaymentTerms?.FirstOrDefault()?.Note?.FirstOrDefault()?.Value?.Trim(),
 
                 Notes = ublInvoice.Note?.Where(r => !r.Value.IsNullOrWhitespace()).Select(x => x.Value.Trim()).ToList() ?? new List<string>(),
-                InvoicePeriod = ublInvoice.InvoicePeriod.Select(x => EboInvoicePeriod.FromUbl(x)).FirstOrDefault(),
+                InvoicePeriod = ublInvoice.InvoicePeriod?.Select(x => EboInvoicePeriod.FromUbl(x)).FirstOrDefault(),
 
                 AdditionalDocuments = ublInvoice.AdditionalDocumentReference?
                     .Select((r, i) => EboDocumentReferenceWithAttachment.FromUbl(r, i, fileBucket))
@@ -292,9 +291,9 @@ public class EboInvoice
 
                 Buyer = EboParty.FromUbl(ublInvoice.AccountingCustomerParty.Party),
 
-                PaymentMeans = ublInvoice.PaymentMeans
+                PaymentMeans = ublInvoice.PaymentMeans?
                     .Select(r => EboPaymentMeans.FromUbl(r))
-                    .ToList(),
+                    .ToList() ?? new List<EboPaymentMeans>(),
 
                 MonetaryTotal = EboMonetaryTotal.FromUbl(
                     ublInvoice.LegalMonetaryTotal,
@@ -306,9 +305,9 @@ public class EboInvoice
                     currencyCode
                 ),
 
-                AllowanceCharges = ublInvoice.AllowanceCharge
+                AllowanceCharges = ublInvoice.AllowanceCharge?
                 .Select(x => EboAllowanceCharge.FromUbl(x))
-                .ToList(),
+                .ToList() ?? new List<EboAllowanceCharge>(),
 
                 Lines = ublInvoice.CreditNoteLine
                     .Select(r => EboInvoiceLine.FromUbl(r))

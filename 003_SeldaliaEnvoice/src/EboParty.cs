@@ -30,9 +30,8 @@ public class EboParty
 		// without one cannot be read.
 		var legalName = legals.Select(r => r.RegistrationName?.Value?.Trim()).Where(r => !string.IsNullOrWhiteSpace(r)).First()!;
 		var regName = legals.Select(r => r.CompanyLegalForm?.Value?.Trim()).Where(r => !string.IsNullOrWhiteSpace(r)).FirstOrDefault();
-		// PartyTaxScheme is not null-guarded like PartyLegalEntity; only the first tax scheme
-		// entry is kept.
-		var taxScheme = ublParty.PartyTaxScheme.FirstOrDefault();
+		// Only the first tax scheme entry is kept.
+		var taxScheme = (ublParty.PartyTaxScheme ?? []).FirstOrDefault();
 
 		return new EboParty
 		{
@@ -41,11 +40,11 @@ public class EboParty
 			PartyId = (ublParty.PartyIdentification ?? []).Where(r => r.ID?.Value is not null).Select(r => EboIdWithScheme.FromUbl(r.ID)).FirstOrDefault(),
 			EndpointId = ublParty.EndpointID?.Value is null ? null : EboIdWithScheme.FromUbl(ublParty.EndpointID),
 			PostalAddress = EboAddress.FromUbl(ublParty.PostalAddress),
-			Contact = ublParty.Contact is not null && (ublParty.Contact.ElectronicMail.Value is not null || ublParty.Contact.Name.Value is not null || ublParty.Contact.Telephone.Value is not null) ? new EboContact
+			Contact = ublParty.Contact is not null && (ublParty.Contact.ElectronicMail?.Value is not null || ublParty.Contact.Name?.Value is not null || ublParty.Contact.Telephone?.Value is not null) ? new EboContact
 			{
-				Email = ublParty.Contact.ElectronicMail.Value?.Trim(),
-				Name = ublParty.Contact.Name.Value?.Trim(),
-				Phone = ublParty.Contact.Telephone.Value?.Trim()
+				Email = ublParty.Contact.ElectronicMail?.Value?.Trim(),
+				Name = ublParty.Contact.Name?.Value?.Trim(),
+				Phone = ublParty.Contact.Telephone?.Value?.Trim()
 			} : null
 		};
 	}

@@ -178,7 +178,7 @@ public class EboInvoiceReference
 
     /// <summary>
     /// A reference whose InvoiceDocumentReference or ID is null will throw here; only blank id
-    /// values are skipped.
+    /// values are skipped. A missing issue date leaves IssueDate null.
     /// </summary>
     public static List<EboInvoiceReference> FromUblList(List<BillingReferenceType> ublList)
     {
@@ -186,7 +186,7 @@ public class EboInvoiceReference
             new EboInvoiceReference
             {
                 InvoiceId = r.ID.Value,
-                IssueDate = r.IssueDate.Value.NullIfDefault().ToDateOnly()
+                IssueDate = r.IssueDate?.Value.NullIfDefault().ToDateOnly()
             }).ToList();
     }
 
