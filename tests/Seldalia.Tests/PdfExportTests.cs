@@ -12,7 +12,7 @@ namespace Seldalia.Tests;
 /// </summary>
 public sealed class RendererServer : IAsyncLifetime
 {
-    private static readonly string Root = FindRoot(AppContext.BaseDirectory);
+    internal static readonly string Root = FindRoot(AppContext.BaseDirectory);
     public InspectorServer Server { get; } = new(null, null,
         "--jreDir", Path.Combine(Root, "stubs", "PdfRenderer", "jre"), "--jasperDir", Path.GetTempPath(),
         "--pdfRendererPath", Path.Combine(AppContext.BaseDirectory, "PdfRenderer.dll"));
@@ -49,6 +49,25 @@ public class PdfExportTests(RendererServer fixture) : IClassFixture<RendererServ
         var pdf = PdfReader.Open(await response.Content.ReadAsStreamAsync(), PdfDocumentOpenMode.Import);
         Assert.Equal((1, title), (pdf.PageCount, pdf.Info.Title));
         Assert.Contains($"Index încărcare:   {uploadId}; Index descărcare: 3100000", pdf.Info.Subject);
+    }
+
+    [Fact]
+    public async Task A_renderer_that_failed_to_start_is_started_again_by_the_next_pdf_request()
+    {
+        // The renderer's folder appears only after its first starts failed.
+        var link = Path.Combine(Directory.CreateTempSubdirectory("renderer-").FullName, "bin");
+        using var late = new InspectorServer(null, null, "--jreDir", Path.Combine(RendererServer.Root, "stubs", "PdfRenderer", "jre"),
+            "--jasperDir", Path.GetTempPath(), "--pdfRendererPath", Path.Combine(link, "PdfRenderer.dll"));
+        var folder = Directory.CreateTempSubdirectory("import-").FullName;
+        File.WriteAllBytes(Path.Combine(folder, "4100000006.xml"), TestData.Invoice("SLD-2024-0044"));
+        await ImportJob.Run(late, folder);
+        var url = $"api/files/render-generic-file?serializedFileMeta={Uri.EscapeDataString($$"""{"messageId":{{ImportJob.Count(late, "SELECT id FROM spv_message")}},"source":2}""")}";
+        Assert.Equal(HttpStatusCode.InternalServerError, (await late.Http.GetAsync(url)).StatusCode);
+
+        Directory.CreateSymbolicLink(link, AppContext.BaseDirectory);
+        Assert.Equal(HttpStatusCode.OK, (await late.Http.GetAsync(url)).StatusCode);
+        Directory.Delete(folder, true);
+        Directory.Delete(Path.GetDirectoryName(link)!, true);
     }
 
     private async Task<(int Type, Guid CorrelationId)> Queue(int exportType, string destination, string quickSearch = "SLD")

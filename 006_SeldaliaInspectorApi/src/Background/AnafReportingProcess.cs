@@ -233,6 +233,8 @@ public class AnafReportingProcess(AppArguments appArguments) : IHostedService
         {
             Log.Error(ex, "Failed to start Java process");
             process.Dispose();
+            // Cleared with the port, else the disposed process stays set and IsProcessRunning throws.
+            _javaProcess = null;
             _currentPort = null;
             throw;
         }
