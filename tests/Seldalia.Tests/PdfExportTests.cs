@@ -108,6 +108,25 @@ public class PdfExportTests(RendererServer fixture) : IClassFixture<RendererServ
         Assert.All(files, f => Assert.Equal(pages, PdfReader.Open(f, PdfDocumentOpenMode.Import).PageCount));
     }
 
+    [Fact]
+    public async Task Combined_export_leaves_out_an_invoice_that_fails_to_render_and_merges_the_rest()
+    {
+        // The renderer refuses an invoice sent as a credit note.
+        var id = ImportJob.Count(server, "SELECT min(id) FROM spv_message WHERE document_type = 380");
+        ImportJob.Count(server, $"UPDATE spv_message SET document_type = 381 WHERE id = {id}; SELECT changes()");
+        try
+        {
+            var destination = Directory.CreateTempSubdirectory("export-").FullName;
+            var (_, correlationId) = await Queue(1, destination);
+            Assert.Equal("""{"status":3,"totalEntries":4,"completedEntries":3,"errors":1}""", (await Progress(correlationId)).ToJsonString());
+            Assert.Equal(3, PdfReader.Open(Directory.GetFiles(destination).Single(), PdfDocumentOpenMode.Import).PageCount);
+        }
+        finally
+        {
+            ImportJob.Count(server, $"UPDATE spv_message SET document_type = 380 WHERE id = {id}; SELECT changes()");
+        }
+    }
+
     // ResponseType: WrongPath = 2, NoEntries = 3.
     [Theory]
     [InlineData("4100000006.xml/out", "SLD", 2)]

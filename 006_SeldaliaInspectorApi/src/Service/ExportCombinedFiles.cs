@@ -63,6 +63,8 @@ public class ExportCombinedFiles(IServiceProvider serviceProvider, ExporterProgr
                 {
                     Log.Error(ex, "Error while transforming invoice {InvoiceId}", item.Id);
                     progressStore.IncrementErrors(payload.CorrelationId);
+                    // An empty entry keeps the index, so the combiner skips it and goes on to the next.
+                    await pdfChannel.Writer.WriteAsync(new IndexedFileWithContent(item.Index, "", []), ct);
                 }
             });
         });
@@ -118,15 +120,30 @@ public class ExportCombinedFiles(IServiceProvider serviceProvider, ExporterProgr
                     // continue with the extra PDF in the current document, if below BatchSize
                     while (pendingPdfs.TryGetValue(nextExpectedIndex, out var nextPdf))
                     {
-                        using var ms = new MemoryStream(nextPdf.Content);
-                        using var pdf = PdfReader.Open(ms, PdfDocumentOpenMode.Import);
-                        for (var i = 0; i < pdf.PageCount; i++)
-                        {
-                            currentBatchDocument.PdfDocument.AddPage(pdf.Pages[i]);
-                        }
-
+                        // Taken off before it is opened, so a PDF that fails is not tried again.
                         pendingPdfs.Remove(nextExpectedIndex);
                         nextExpectedIndex++;
+                        if (nextPdf.Content.Length == 0)
+                        {
+                            continue;
+                        }
+
+                        try
+                        {
+                            using var ms = new MemoryStream(nextPdf.Content);
+                            using var pdf = PdfReader.Open(ms, PdfDocumentOpenMode.Import);
+                            for (var i = 0; i < pdf.PageCount; i++)
+                            {
+                                currentBatchDocument.PdfDocument.AddPage(pdf.Pages[i]);
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            Log.Error(ex, "Failed processing PDF file {FileName}", nextPdf.FileName);
+                            progressStore.IncrementErrors(correlationId);
+                            continue;
+                        }
+
                         currentBatchDocument.ItemCount++;
                         progressStore.IncrementProgress(correlationId);
 
@@ -155,7 +172,7 @@ public class ExportCombinedFiles(IServiceProvider serviceProvider, ExporterProgr
                 catch (Exception ex)
                 {
                     Log.Error(ex, "Failed processing PDF file {FileName}", indexedPdf.FileName);
-                    // the current document will have no more items added
+                    // a failure outside a single PDF: the items of the current document count as errors
                     progressStore.IncrementErrors(correlationId, currentBatchDocument.ItemCount);
                 }
             }
