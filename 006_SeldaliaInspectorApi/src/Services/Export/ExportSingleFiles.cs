@@ -97,9 +97,14 @@ public class ExportSingleFiles(
                 while (true)
                 {
                     guard.Next();
-                    if (!File.Exists(filePath))
+                    // CreateNew takes the name at once, so two readers saving the same name cannot both see it free.
+                    try
                     {
+                        using (new FileStream(filePath, FileMode.CreateNew)) { }
                         break;
+                    }
+                    catch (IOException) when (File.Exists(filePath))
+                    {
                     }
 
                     filePath = Path.Combine(
