@@ -177,8 +177,15 @@ public class FileWatcherProcess(IServiceProvider serviceProvider) : IHostedServi
             // seconds, e.g. events at 0 s and 4 s are handled on the first tick after 9 s.
             if (allEvents.Count is not 0 && !allEvents.Any(x => x.Timestamp > cutoffTime))
             {
-                // Events are old, so it means there has been no file changes
-                _processingEvents.Clear();
+                // Events are old, so it means there has been no file changes; only the snapshot's events
+                // are dropped, one that came in after it is put back for the next tick.
+                var snapshot = allEvents.ToHashSet();
+                var arrived = new List<FileChangeEvent>();
+                while (_processingEvents.TryTake(out var taken))
+                {
+                    if (!snapshot.Contains(taken)) arrived.Add(taken);
+                }
+                arrived.ForEach(_processingEvents.Add);
 
                 // Per canonical path only the latest event counts, so a create followed by a
                 // delete yields just the delete, which is not queued.
