@@ -103,13 +103,12 @@ public class SqlTimeOnlyTypeHandler : SqlMapper.TypeHandler<TimeOnly>
 {
 	public override void SetValue(IDbDataParameter parameter, TimeOnly time)
 	{
-		parameter.Value = time.ToString();
+		parameter.Value = time.ToString("O");
 	}
 
 	public override TimeOnly Parse(object value)
 	{
-		// Reading assumes the provider returns a TimeSpan; any other value type throws on the
-		// cast.
-		return TimeOnly.FromTimeSpan((TimeSpan)value);
+		// SQLite returns the stored text; a provider that returns a TimeSpan is still read as one.
+		return value is TimeSpan span ? TimeOnly.FromTimeSpan(span) : TimeOnly.Parse((string)value, System.Globalization.CultureInfo.InvariantCulture);
 	}
 }
