@@ -9,7 +9,7 @@ namespace Seldalia.Tests;
 
 /// <summary>
 /// The import folder plus 3100000009.zip: a tampered invoice with the signature of its original, an invoice signed
-/// by an unknown certificate and a signed reply to 4100000001.
+/// by an unknown certificate, a signed reply to 4100000001 and a reply to 4100000008 signed by a third certificate.
 /// </summary>
 public sealed class SignedArchive : IAsyncLifetime
 {
@@ -21,15 +21,20 @@ public sealed class SignedArchive : IAsyncLifetime
         using var rsa = RSA.Create(2048);
         var other = new CertificateRequest("CN=Unknown Signer", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
             .CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddYears(1));
+        var replySigner = new CertificateRequest("CN=Reply Signer", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+            .CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddYears(1));
         var unknown = TestData.Invoice("SLD-UNKNOWN");
         var reply = Encoding.UTF8.GetBytes(Encoding.UTF8.GetString(TestData.Ubl("reply.xml")).Replace("5012345678", "4100000001"));
+        var otherReply = Encoding.UTF8.GetBytes(Encoding.UTF8.GetString(TestData.Ubl("reply.xml")).Replace("5012345678", "4100000008"));
         File.WriteAllBytes(Path.Combine(Folder, "3100000009.zip"), TestData.Zip(
             ("4100000007.xml", TestData.Invoice("SLD-TAMPERED")),
             ("semnatura_4100000007.xml", TestData.Sign(TestData.Invoice("SLD-ORIGINAL"), "4100000007.xml")),
             ("4100000008.xml", unknown),
             ("semnatura_4100000008.xml", TestData.Sign(unknown, "4100000008.xml", other)),
             ("4100000009.xml", reply),
-            ("semnatura_4100000009.xml", TestData.Sign(reply, "4100000009.xml"))));
+            ("semnatura_4100000009.xml", TestData.Sign(reply, "4100000009.xml")),
+            ("4100000010.xml", otherReply),
+            ("semnatura_4100000010.xml", TestData.Sign(otherReply, "4100000010.xml", replySigner))));
         await ImportJob.Run(Server, Folder);
     }
 
@@ -119,14 +124,15 @@ public class FilesSignaturesTests(SignedArchive archive) : IClassFixture<SignedA
     public async Task Signature_stats_count_signed_documents_and_certificates_per_client()
     {
         var all = await server.Get<JsonNode>("api/documents/get-signature-stats");
-        Assert.Equal("""{"totalInvoices":6,"signedInvoices":2,"totalReplies":2,"signedReplies":1,"totalCertificates":2,"knownCertificates":1}""", Pick(all));
+        Assert.Equal("""{"totalInvoices":6,"signedInvoices":2,"totalReplies":3,"signedReplies":2,"totalCertificates":3,"knownCertificates":1}""", Pick(all));
         var certificates = all["certificates"]!.AsArray().ToDictionary(c => (string)c!["certInfo"]!["subjectInfo"]!, c => ((bool)c!["isKnown"]!, (int)c["signedInvoices"]!, (int)c["signedReplies"]!));
         Assert.Equal((true, 1, 1), certificates["Seldalia Test Signer"]);
         Assert.Equal((false, 1, 0), certificates["Unknown Signer"]);
+        Assert.Equal((false, 0, 1), certificates["Reply Signer"]);
 
         var added = await server.Post<JsonNode>("api/clients/add", new { name = "Client Demo", fiscalId = "42075190" });
         var client = await server.Get<JsonNode>($"api/documents/get-signature-stats?clientId={(long)added["createdId"]!}");
-        Assert.Equal("""{"totalInvoices":6,"signedInvoices":2,"totalReplies":1,"signedReplies":1,"totalCertificates":2,"knownCertificates":1}""", Pick(client));
+        Assert.Equal("""{"totalInvoices":6,"signedInvoices":2,"totalReplies":2,"signedReplies":2,"totalCertificates":3,"knownCertificates":1}""", Pick(client));
     }
 
     private static string Pick(JsonNode stats) => JsonSerializer.Serialize(new[] { "totalInvoices", "signedInvoices", "totalReplies", "signedReplies", "totalCertificates", "knownCertificates" }

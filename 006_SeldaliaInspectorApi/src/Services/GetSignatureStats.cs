@@ -84,12 +84,14 @@ public class GetSignatureStats
             .Select(r => new { Thumbprint = r.Key, Replies = r.Count() })
             .ToListAsync();
 
-        // Left join from the invoice side: a certificate that signed replies but no invoice in
-        // scope is absent from this summary, so its reply count is reported as 0 below.
-        var certSummary = from a in invoiceCountPerCert
-                          join b in replyCountPerCert on a.Thumbprint equals b.Thumbprint into g
+        // Joined over the thumbprints of both sides, so a certificate that signed only invoices or
+        // only replies in scope keeps its counts.
+        var certSummary = from t in invoiceCountPerCert.Select(r => r.Thumbprint).Union(replyCountPerCert.Select(r => r.Thumbprint))
+                          join a in invoiceCountPerCert on t equals a.Thumbprint into f
+                          from a in f.DefaultIfEmpty()
+                          join b in replyCountPerCert on t equals b.Thumbprint into g
                           from b in g.DefaultIfEmpty()
-                          select new { a.Thumbprint, Invoices = a.Invoices, Replies = b != null ? b.Replies : 0 };
+                          select new { Thumbprint = t, Invoices = a != null ? a.Invoices : 0, Replies = b != null ? b.Replies : 0 };
 
         var localCertificates = await _db.RegistryFoundCertificates.ToListAsync();
         var knownCertificates = await _db.KnownCertificates.ToListAsync();
