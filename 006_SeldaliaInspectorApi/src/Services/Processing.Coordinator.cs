@@ -318,7 +318,9 @@ public class ImportFiles(
             }
             catch (Exception e)
             {
+                progressStore.SetFaulted(payload.CorrelationId);
                 Log.Error(e, "Import failed");
+                throw;
             }
             finally
             {
@@ -330,8 +332,6 @@ public class ImportFiles(
         {
             db.Dispose();
         }
-
-        return new();
     }
 
     private async Task RunFileProcessing(InspectorDbContext db, InvoiceBuilderCtxFactory invoiceBuilder, Settings settings, Guid correlationId, HashSet<string> targets,
