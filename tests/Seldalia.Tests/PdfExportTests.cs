@@ -12,7 +12,7 @@ namespace Seldalia.Tests;
 /// </summary>
 public sealed class RendererServer : IAsyncLifetime
 {
-    private static readonly string Root = FindRoot(AppContext.BaseDirectory);
+    internal static readonly string Root = FindRoot(AppContext.BaseDirectory);
     public InspectorServer Server { get; } = new(null, null,
         "--jreDir", Path.Combine(Root, "stubs", "PdfRenderer", "jre"), "--jasperDir", Path.GetTempPath(),
         "--pdfRendererPath", Path.Combine(AppContext.BaseDirectory, "PdfRenderer.dll"));
@@ -51,6 +51,25 @@ public class PdfExportTests(RendererServer fixture) : IClassFixture<RendererServ
         Assert.Contains($"Index încărcare:   {uploadId}; Index descărcare: 3100000", pdf.Info.Subject);
     }
 
+    [Fact]
+    public async Task A_renderer_that_failed_to_start_is_started_again_by_the_next_pdf_request()
+    {
+        // The renderer's folder appears only after its first starts failed.
+        var link = Path.Combine(Directory.CreateTempSubdirectory("renderer-").FullName, "bin");
+        using var late = new InspectorServer(null, null, "--jreDir", Path.Combine(RendererServer.Root, "stubs", "PdfRenderer", "jre"),
+            "--jasperDir", Path.GetTempPath(), "--pdfRendererPath", Path.Combine(link, "PdfRenderer.dll"));
+        var folder = Directory.CreateTempSubdirectory("import-").FullName;
+        File.WriteAllBytes(Path.Combine(folder, "4100000006.xml"), TestData.Invoice("SLD-2024-0044"));
+        await ImportJob.Run(late, folder);
+        var url = $"api/files/render-generic-file?serializedFileMeta={Uri.EscapeDataString($$"""{"messageId":{{ImportJob.Count(late, "SELECT id FROM spv_message")}},"source":2}""")}";
+        Assert.Equal(HttpStatusCode.InternalServerError, (await late.Http.GetAsync(url)).StatusCode);
+
+        Directory.CreateSymbolicLink(link, AppContext.BaseDirectory);
+        Assert.Equal(HttpStatusCode.OK, (await late.Http.GetAsync(url)).StatusCode);
+        Directory.Delete(folder, true);
+        Directory.Delete(Path.GetDirectoryName(link)!, true);
+    }
+
     private async Task<(int Type, Guid CorrelationId)> Queue(int exportType, string destination, string quickSearch = "SLD")
     {
         var queued = await server.Post<JsonNode>("api/export/queue-job", new
@@ -87,6 +106,25 @@ public class PdfExportTests(RendererServer fixture) : IClassFixture<RendererServ
         Assert.Equal(names.Length, files.Count);
         Assert.All(names.Zip(files), p => Assert.StartsWith(p.First, Path.GetFileName(p.Second)));
         Assert.All(files, f => Assert.Equal(pages, PdfReader.Open(f, PdfDocumentOpenMode.Import).PageCount));
+    }
+
+    [Fact]
+    public async Task Combined_export_leaves_out_an_invoice_that_fails_to_render_and_merges_the_rest()
+    {
+        // The renderer refuses an invoice sent as a credit note.
+        var id = ImportJob.Count(server, "SELECT min(id) FROM spv_message WHERE document_type = 380");
+        ImportJob.Count(server, $"UPDATE spv_message SET document_type = 381 WHERE id = {id}; SELECT changes()");
+        try
+        {
+            var destination = Directory.CreateTempSubdirectory("export-").FullName;
+            var (_, correlationId) = await Queue(1, destination);
+            Assert.Equal("""{"status":3,"totalEntries":4,"completedEntries":3,"errors":1}""", (await Progress(correlationId)).ToJsonString());
+            Assert.Equal(3, PdfReader.Open(Directory.GetFiles(destination).Single(), PdfDocumentOpenMode.Import).PageCount);
+        }
+        finally
+        {
+            ImportJob.Count(server, $"UPDATE spv_message SET document_type = 380 WHERE id = {id}; SELECT changes()");
+        }
     }
 
     // ResponseType: WrongPath = 2, NoEntries = 3.
