@@ -77,7 +77,7 @@ public class KnownCertsSeeder : ISeedRunner, IHashableSeedRunner
     public string GetSeedHash()
     {
         var certs = InspectorResourceManager.GetCertificates();
-        var md5 = System.Security.Cryptography.MD5.Create();
+        using var md5 = System.Security.Cryptography.MD5.Create();
         foreach (var x in certs)
         {
             md5.TransformBlock(x.Bytes, 0, x.Bytes.Length, null, 0);
