@@ -14,8 +14,7 @@ public static class SharedResourceManager {
   /// </summary>
   public static SeldaliaResource GetData(string fileName) {
     var assembly = typeof(SharedResourceManager).Assembly;
-    Stream? stream;
-    stream = assembly.GetManifestResourceStream(typeof(SharedResourceManager), "data." + fileName);
+    Stream? stream = assembly.GetManifestResourceStream(typeof(SharedResourceManager), "data." + fileName);
     if (stream == null) {
       // A missing resource fails loudly instead of returning empty data.
       throw new Exception("Could not find embedded resource data." + fileName + " in assmbly " + assembly.FullName);
@@ -41,8 +40,7 @@ public static class SharedResourceManager {
     var assembly = typeof(SharedResourceManager).Assembly;
     foreach (var name in assembly.GetManifestResourceNames().Where(r => r.Contains(marker)).ToList()) {
       // fairly minimal attempts to read all files
-      Stream? stream;
-      stream = assembly.GetManifestResourceStream(name);
+      Stream? stream = assembly.GetManifestResourceStream(name);
       if (stream == null) {
         throw new Exception("Could not find embedded resource " + name + " in assmbly " + assembly.FullName);
       }
@@ -51,7 +49,7 @@ public static class SharedResourceManager {
         stream.CopyTo(mem);
         // Names the resource by the text after the marker, e.g. marker "data." on "X.data.a.bin"
         // gives "a.bin".
-        var fileName = name.Substring(name.IndexOf(marker, System.StringComparison.InvariantCulture) + marker.Length);
+        var fileName = name.Substring(name.IndexOf(marker, StringComparison.InvariantCulture) + marker.Length);
         files.Add(new SeldaliaResource {
           Name = fileName,
           Bytes = mem.ToArray()
