@@ -1,6 +1,6 @@
 namespace Seldalia.Utilities;
 
-public static class Maff
+public static class MathUtils
 {
     /// <summary>
     /// Strict comparison: with the default 0.01 delta, 1.00 and 1.01 are not equal, while 1.00 and
