@@ -36,7 +36,7 @@ namespace Seldalia.Utilities
                 ctype.Contains("html", StringComparison.OrdinalIgnoreCase) ||
                 ctype.Contains("csv", StringComparison.OrdinalIgnoreCase) ||
                 ctype.Contains("javascript", StringComparison.OrdinalIgnoreCase) ||
-                ctype.Contains("x-www-form-urlencoded", StringComparison.OrdinalIgnoreCase); ;
+                ctype.Contains("x-www-form-urlencoded", StringComparison.OrdinalIgnoreCase);
         }
     }
 }
