@@ -13,14 +13,14 @@ public class KeyedErrorList<T> where T : Enum
     public void Add(string key, T type, string message)
     {
         // Errors are grouped by name; repeated keys append to one group, kept in first-seen order.
-        var romData = Store.Where(r => r.Name == key).FirstOrDefault();
-        if (romData == null)
+        var keyedErrors = Store.Where(r => r.Name == key).FirstOrDefault();
+        if (keyedErrors == null)
         {
-            romData = new KeyedErrors<T> { Name = key };
-            Store.Add(romData);
+            keyedErrors = new KeyedErrors<T> { Name = key };
+            Store.Add(keyedErrors);
         }
 
-        romData.Errors.Add(new KeyedErrorEntry<T>
+        keyedErrors.Errors.Add(new KeyedErrorEntry<T>
             { Message = message, Type = type });            
     }
     
