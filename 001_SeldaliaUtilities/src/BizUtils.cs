@@ -288,11 +288,11 @@ namespace Seldalia.Utilities
 
             string normalized = original.NormalizeSpaces().ToUpper();
 
-            foreach (string longSufix in ExtendedCompanySuffixes.Keys)
+            foreach (string longSuffix in ExtendedCompanySuffixes.Keys)
             {
-                if (normalized.EndsWith(longSufix))
+                if (normalized.EndsWith(longSuffix))
                 {
-                    normalized = normalized.Replace(longSufix, ExtendedCompanySuffixes[longSufix]);
+                    normalized = normalized.Replace(longSuffix, ExtendedCompanySuffixes[longSuffix]);
                 }
             }
 
@@ -348,9 +348,7 @@ namespace Seldalia.Utilities
             string name = FriendlyCompanyName(original);
 
             string normalized  = new string(name.Select(r => char.IsPunctuation(r) ? ' ' : r).ToArray());
-            string normalized2 = normalized.NormalizeSpaces();
-
-            return normalized2;
+            return normalized.NormalizeSpaces();
         }
     }
 }
