@@ -117,7 +117,7 @@ public static class StrUtils
         Guard.NotNull(str);
 
         // If we are currently in the "duplications" mode
-        bool currState = false;
+        bool inDedupMode = false;
         // used to exit the duplicates state if we get a char that's neither it nor a filtered char, or
         // to keep track of multiple duplicates of an exotic character thag passes the filter (e.g. '!!!!!!!!!!!!')
         char? matchingChar = null;
@@ -134,7 +134,7 @@ public static class StrUtils
         {
             char curr = str[i];
 
-            if (currState) // If we are in dedup mode
+            if (inDedupMode) // If we are in dedup mode
             {
                 // In dedup mode matchingChar is always set, so this check never throws.
                 Guard.NotNull(matchingChar);
@@ -153,7 +153,7 @@ public static class StrUtils
                 }
                 else // Exit dedup mode and keep this character that we're currently on
                 {
-                    currState = false;
+                    inDedupMode = false;
                     matchingChar = null;
                     sb.Append(curr);
                 }
@@ -163,7 +163,7 @@ public static class StrUtils
                 if (filter(curr))
                 {
                     // Enter dedup mode
-                    currState = true;
+                    inDedupMode = true;
                     matchingChar = curr;
                     sb.Append(curr);
                 }
@@ -272,9 +272,9 @@ public static class StrUtils
         {
             // A string of only punctuation, e.g. "...", becomes null; symbols like '+' are not
             // punctuation and are kept.
-            var allChars = str.All(x => char.IsPunctuation(x));
+            var allPunctuation = str.All(x => char.IsPunctuation(x));
 
-            if (allChars)
+            if (allPunctuation)
             {
                 return null;
             }
@@ -368,9 +368,7 @@ public static class StrUtils
             return null;
         }
 
-        var collapsed = WhitespaceRegex.Replace(original, " ");
-
-        return collapsed;
+        return WhitespaceRegex.Replace(original, " ");
     }
 
     public static string? FirstUpper(this string? original)
