@@ -18,12 +18,12 @@ public static class SeedRunner
     {
         var seederType = typeof(ISeedRunner);
 
-        var instances = assemblyMarker.Assembly
+        var seederTypes = assemblyMarker.Assembly
             .GetTypes().Where(r => r.IsClass && seederType.IsAssignableFrom(r)).ToList();
 
-        foreach (var instance in instances)
+        foreach (var type in seederTypes)
         {
-            service.AddTransient(instance);
+            service.AddTransient(type);
         }
     }
     
@@ -49,11 +49,10 @@ public static class SeedRunner
         {
             var localStartTime = Stopwatch.GetTimestamp();
 
-            // True means the key already has history, which is the case for skipping, despite the
-            // name.
-            var shouldRun = appliedSeedLookup.Contains(seedInstance.Key);
+            // True means the key already has history, which is the case for skipping.
+            var alreadyApplied = appliedSeedLookup.Contains(seedInstance.Key);
             // Applied seeds run again only if they allow multiple runs.
-            if (shouldRun && !seedInstance.AllowMultipleRuns) continue;
+            if (alreadyApplied && !seedInstance.AllowMultipleRuns) continue;
             
             string hash = null;
             if (seedInstance is IHashableSeedRunner hashableSeedInstance)
