@@ -61,7 +61,7 @@ public class RoCnp
         var sequenceNumber = int.Parse(str.Substring(9, 3));
 
         // Digits 7, 8 and 9 carry no century; the year is taken as 19xx.
-        var foundCentury = genderCode switch
+        var fullYear = genderCode switch
         {
             1 or 2 => 1900 + year,
             3 or 4 => 1800 + year,
@@ -70,14 +70,14 @@ public class RoCnp
             9 => 1900 + year,
             _ => throw new Exception($"Invalid gender code: {genderCode}")
         };
-        var isDateValid = IsValidDate(foundCentury, month, day);
+        var isDateValid = IsValidDate(fullYear, month, day);
         if (!isDateValid) return false;
 
-        var bd = new DateTime(foundCentury, month, day);
+        var birthDate = new DateTime(fullYear, month, day);
         // Odd leading digits mean male and even ones female.
-        var gender = (GenderType)(genderCode % 2 == 1 ? GenderType.Male : GenderType.Female);
+        var gender = genderCode % 2 == 1 ? GenderType.Male : GenderType.Female;
 
-        result = new RoCnp(str, bd, gender, countyCode, sequenceNumber);
+        result = new RoCnp(str, birthDate, gender, countyCode, sequenceNumber);
         return true;
     }
 
@@ -91,14 +91,14 @@ public class RoCnp
         {
             // Each of the first 12 digits is multiplied by the weight in the same position;
             // subtracting 48 turns an ASCII digit into its value.
-            sum += ((int)cnp[i] - 48) * ((int)"279146358279"[i] - 48);
+            sum += (cnp[i] - 48) * ("279146358279"[i] - 48);
         }
 
         var mod = sum % 11;
         // A remainder of 10 stands for check digit 1, so the result always fits in one digit.
         mod = mod == 10 ? 1 : mod;
 
-        return mod == ((int)cnp[12] - 48);
+        return mod == (cnp[12] - 48);
     }
 
     private static bool IsValidDate(int year, int month, int day)
