@@ -58,12 +58,12 @@ namespace Seldalia.Utilities
 
             if (displayAttribute == null)
             {
-                throw new System.Exception($"No display attribute for {enumVal}");
+                throw new Exception($"No display attribute for {enumVal}");
             }
 
             if (displayAttribute.Name.IsNullOrWhitespace())
             {
-                throw new System.Exception($"No display name for {enumVal}");
+                throw new Exception($"No display name for {enumVal}");
             }
 
             return displayAttribute.Name;
@@ -84,12 +84,12 @@ namespace Seldalia.Utilities
 
             if (displayAttribute == null)
             {
-                throw new System.Exception($"No display attribute for {enumVal}");
+                throw new Exception($"No display attribute for {enumVal}");
             }
 
             if (displayAttribute.Name.IsNullOrWhitespace())
             {
-                throw new System.Exception($"No display name for {enumVal}");
+                throw new Exception($"No display name for {enumVal}");
             }
 
             return displayAttribute.Name;

@@ -22,7 +22,7 @@ public class StableHash
         Entries.Add(item?.ToString());
     }
 
-    public void Add<T>(T item) where T : System.Enum
+    public void Add<T>(T item) where T : Enum
     {
         Entries.Add(item.ToString());
     }
