@@ -113,7 +113,7 @@ namespace Seldalia.Utilities
             sb.AppendLine("\nEnvironment Variables Affecting GC:");
             // Only these names with the COMPlus_ prefix are checked; DOTNET_ variables and
             // runtimeconfig settings are not listed.
-            var gc_vars = new[] {
+            var gcVars = new[] {
             "COMPlus_gcServer",
             "COMPlus_gcConcurrent",
             "COMPlus_GCLatencyLevel",
@@ -121,7 +121,7 @@ namespace Seldalia.Utilities
             "COMPlus_GCNoAffinitize"
         };
 
-            foreach (var varName in gc_vars)
+            foreach (var varName in gcVars)
             {
                 var value = Environment.GetEnvironmentVariable(varName);
                 if (!string.IsNullOrEmpty(value))
@@ -169,11 +169,11 @@ namespace Seldalia.Utilities
         public static void TakeMemorySnapshot(string label)
         {
             // Writes to the console directly, not to any logger.
-            System.Console.WriteLine($"\nMemory Snapshot - {label}");
-            System.Console.WriteLine($"Current Memory Usage: {GC.GetTotalMemory(false) / 1024 / 1024:N2} MB");
-            System.Console.WriteLine($"Gen 0 Collections: {GC.CollectionCount(0)}");
-            System.Console.WriteLine($"Gen 1 Collections: {GC.CollectionCount(1)}");
-            System.Console.WriteLine($"Gen 2 Collections: {GC.CollectionCount(2)}");
+            Console.WriteLine($"\nMemory Snapshot - {label}");
+            Console.WriteLine($"Current Memory Usage: {GC.GetTotalMemory(false) / 1024 / 1024:N2} MB");
+            Console.WriteLine($"Gen 0 Collections: {GC.CollectionCount(0)}");
+            Console.WriteLine($"Gen 1 Collections: {GC.CollectionCount(1)}");
+            Console.WriteLine($"Gen 2 Collections: {GC.CollectionCount(2)}");
         }
     }
 }
