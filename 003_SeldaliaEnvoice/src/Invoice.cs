@@ -37,7 +37,7 @@ public class Invoice
     /// </summary>
     public static Invoice FromEbo(InvoiceBuilderCtx ctx, EboInvoice parsedInvoice)
     {
-        var lineTotalAmount = parsedInvoice.MonetaryTotal;
+        var monetaryTotal   = parsedInvoice.MonetaryTotal;
         var taxBreakdown    = parsedInvoice.TaxBreakdown;
 
         // The rate is local-currency tax over document-currency tax, and it stays null when either
@@ -47,7 +47,7 @@ public class Invoice
                                     ? taxBreakdown.LocalCurrencyTaxTotal.Value / taxBreakdown.TaxTotal.Value
                                     : null;
 
-        var invoice = new Invoice
+        return new Invoice
         {
             DocumentId              = parsedInvoice.Id.Trim(),
             DocumentType            = parsedInvoice.DocumentType,
@@ -65,15 +65,15 @@ public class Invoice
             Notes                     = parsedInvoice.Notes.Select(r => StrUtils.NullIfWhitespacePunctuation(r)).WhereNotNull().ToList(),
             Totals = new InvoiceTotals
             {
-                LineTotal     = lineTotalAmount.LineTotalAmount.Value - lineTotalAmount.AllowanceTotalAmount.Value + lineTotalAmount.ChargeTotalAmount.Value,
+                LineTotal     = monetaryTotal.LineTotalAmount.Value - monetaryTotal.AllowanceTotalAmount.Value + monetaryTotal.ChargeTotalAmount.Value,
                 TaxTotal      = taxBreakdown.TaxTotal.Value,
-                PrepaidAmount = lineTotalAmount.PrepaidAmount.Value,
-                PayableAmount = lineTotalAmount.PayableAmount.Value,
-                DocumentTotal = lineTotalAmount.TaxInclusiveAmount.Value,
+                PrepaidAmount = monetaryTotal.PrepaidAmount.Value,
+                PayableAmount = monetaryTotal.PayableAmount.Value,
+                DocumentTotal = monetaryTotal.TaxInclusiveAmount.Value,
 
                 DerivedExchangeRate       = exchangeRate,
                 LocalCurrencyTaxTotal     = taxBreakdown.LocalCurrencyTaxTotal.Value,
-                PayableRoundingAmount     = lineTotalAmount.PayableRoundingAmount.Value,
+                PayableRoundingAmount     = monetaryTotal.PayableRoundingAmount.Value,
             },
 
             TaxBreakdown = InvoiceTaxBreakdown.FromEbo(ctx, parsedInvoice.TaxBreakdown),
@@ -119,7 +119,5 @@ public class Invoice
 
             Delivery = parsedInvoice.Delivery is null ? null : InvoiceDelivery.FromEbo(ctx, parsedInvoice.Delivery),
         };
-
-        return invoice;
     }
 }
