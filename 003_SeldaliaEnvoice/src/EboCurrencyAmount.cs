@@ -35,7 +35,7 @@ public class EboCurrencyAmount
     public static EboCurrencyAmount FromRon(decimal amount) =>
         new()
         {
-            CurrencyCode = "RON",
+            CurrencyCode = EboConstants.Romanian.CurrencyCode,
             Value = amount
         };
 }

@@ -28,8 +28,8 @@ public class EboTaxBreakdown
         // Throws when no total matches the document currency. A single total in any other currency
         // is rejected.
         var taxTotalDocumentCurrency = taxTotals.Where(r => r.TaxAmount.currencyID == docCurrency).First();
-        var taxTotal = taxTotalDocumentCurrency;
-        if (taxTotal.TaxAmount.currencyID != "RON" && taxTotals.Count == 1)
+        var taxTotalLocalCurrency = taxTotalDocumentCurrency;
+        if (taxTotalLocalCurrency.TaxAmount.currencyID != EboConstants.Romanian.CurrencyCode && taxTotals.Count == 1)
             throw new Exception("Missing RON tax total");
         if (taxTotals.Count > 2)
             throw new Exception($"Expecting max. 2 TaxTotals, found {taxTotals.Count}");
@@ -37,15 +37,15 @@ public class EboTaxBreakdown
         {
             // Two totals where the document currency is already RON only log a warning; the RON
             // lookup then picks the first one again.
-            if (taxTotal.TaxAmount.currencyID == "RON")
+            if (taxTotalLocalCurrency.TaxAmount.currencyID == EboConstants.Romanian.CurrencyCode)
                 Log.Warning("Found 2 TaxTotals, but first is already in RON");
-            taxTotal = taxTotals.Where(r => r.TaxAmount.currencyID == "RON").First();
+            taxTotalLocalCurrency = taxTotals.Where(r => r.TaxAmount.currencyID == EboConstants.Romanian.CurrencyCode).First();
         }
 
         return new EboTaxBreakdown
         {
             TaxTotal = EboCurrencyAmount.FromUbl(taxTotalDocumentCurrency.TaxAmount),
-            LocalCurrencyTaxTotal = EboCurrencyAmount.FromUbl(taxTotal.TaxAmount),
+            LocalCurrencyTaxTotal = EboCurrencyAmount.FromUbl(taxTotalLocalCurrency.TaxAmount),
             Subtotals = taxTotalDocumentCurrency.TaxSubtotal.Select(r => EboTaxSubtotal.FromUbl(r)).ToList()
         };
     }
