@@ -19,20 +19,20 @@ public class InvoiceAddress
 	public static InvoiceAddress FromEbo(InvoiceBuilderCtx ctx, EboAddress address)
 	{
 		InvoiceCountry? country = InvoiceCountry.FromCode(ctx, address.CountryCode);
-		var countryIsRomanian = country.Code == "RO";
+		var countryIsRomanian = country.Code == EboConstants.Romanian.CountryCode;
 
 		var countrySubEntityStr = CleanAddressString(address.CountrySubentity);
-		CodeOrValue? countrySubEntityCv = Seldalia.Utilities.StrUtils.IsNullOrWhitespace(countrySubEntityStr) ? null : new CodeOrValue(Code: null, Value: countrySubEntityStr);
+		CodeOrValue? countrySubEntityCv = StrUtils.IsNullOrWhitespace(countrySubEntityStr) ? null : new CodeOrValue(Code: null, Value: countrySubEntityStr);
 		// A matched county becomes Code = the input text, Value = the mapped name, e.g. "RO-B"
 		// keeps "RO-B" as code.
-		if (countryIsRomanian && countrySubEntityCv != null && EboConstants.Romanian.Counties.TryGetValue(countrySubEntityCv.Value, out var countryName))
-			countrySubEntityCv = new CodeOrValue(Code: countrySubEntityCv.Value, Value: countryName);
+		if (countryIsRomanian && countrySubEntityCv != null && EboConstants.Romanian.Counties.TryGetValue(countrySubEntityCv.Value, out var countyName))
+			countrySubEntityCv = new CodeOrValue(Code: countrySubEntityCv.Value, Value: countyName);
 
 		var cityStr = CleanAddressString(address.CityName);
-		CodeOrValue? cityValue = Seldalia.Utilities.StrUtils.IsNullOrWhitespace(cityStr) ? null : new CodeOrValue(Code: null, Value: cityStr);
+		CodeOrValue? cityValue = StrUtils.IsNullOrWhitespace(cityStr) ? null : new CodeOrValue(Code: null, Value: cityStr);
 		// Capital subdivision lookup runs only after the county resolved to RO-B, so the county
 		// must be handled first.
-		if (countryIsRomanian && cityValue != null && countrySubEntityCv?.Code == "RO-B" && EboConstants.Romanian.CapitalSubdivisions.TryGetValue(cityValue.Value, out var capitalName))
+		if (countryIsRomanian && cityValue != null && countrySubEntityCv?.Code == EboConstants.Romanian.CapitalCode && EboConstants.Romanian.CapitalSubdivisions.TryGetValue(cityValue.Value, out var capitalName))
 			cityValue = new CodeOrValue(Code: cityValue.Value, Value: capitalName);
 
 		return new InvoiceAddress
@@ -57,7 +57,7 @@ public class InvoiceAddress
 		if (result is null)
 			return null;
 
-		result = Seldalia.Utilities.StrUtils.NormalizeDuplicateChars(result, (x) => char.IsWhiteSpace(x) || char.IsPunctuation(x)).str;
+		result = StrUtils.NormalizeDuplicateChars(result, (x) => char.IsWhiteSpace(x) || char.IsPunctuation(x)).str;
 		result = result.Trim().Trim(',', '.', ';', ':', '=', '!', '@', '#', '-');
 		return result;
 	}
