@@ -13,7 +13,7 @@ public class InvoiceCountry
 	public static InvoiceCountry FromCode(InvoiceBuilderCtx ctx, string code)
 	{
 		InvoiceCountry country = new() { Code = code, Matched = false };
-		if (!ctx.Countries.TryGetValue(code, out Country? cntry))
+		if (!ctx.Countries.TryGetValue(code, out Country? knownCountry))
 		{
 			return country;
 		}
@@ -22,7 +22,7 @@ public class InvoiceCountry
 		{
 			Code = code,
 			Matched = true,
-			Name = cntry.RomanianShort
+			Name = knownCountry.RomanianShort
 		};
 	}
 }
