@@ -88,7 +88,7 @@ public class InvoiceLine
                 {
                 Id            = $"{parsedLine.Id}.{i + 1}",
                 LineSource    = InvoiceLineSource.LineExtension,
-                Measurement   = InvoiceMeasurement.FromCode(ctx, "XPP"),
+                Measurement   = InvoiceMeasurement.FromCode(ctx, EboConstants.Data.LineExtensionQuantityCode),
                 Display       = new InvoiceLineDisplay
                 {
                     Amount     = amount,
@@ -117,7 +117,7 @@ public class InvoiceLine
                 {
                 Id          = $"inv.{i + 1}",
                 LineSource  = InvoiceLineSource.InvoiceExtension,
-                Measurement = InvoiceMeasurement.FromCode(ctx, "XPP"),
+                Measurement = InvoiceMeasurement.FromCode(ctx, EboConstants.Data.LineExtensionQuantityCode),
                 Display     = new InvoiceLineDisplay
                 {
                     Price      = amount,
