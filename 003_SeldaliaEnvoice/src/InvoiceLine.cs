@@ -70,7 +70,7 @@ public class InvoiceLine
             OrderLineReference  = parsedLine.OrderLineReference,
             AccountingReference = parsedLine.AccountingReference,
             InvoicedQuantity    = parsedLine.InvoicedQuantity.Value,
-            InvoicePeriod       = parsedLine.InvoicePeriod is null ? null : Envoice.InvoicePeriod.FromEbo(parsedLine.InvoicePeriod),
+            InvoicePeriod       = parsedLine.InvoicePeriod is null ? null : InvoicePeriod.FromEbo(parsedLine.InvoicePeriod),
             Product             = InvoiceProduct.FromUbl(ctx, parsedLine.Product),
         };
         
