@@ -106,9 +106,9 @@ public class InvoiceParty {
     /// Builds a stable key for matching parties: external parties are keyed on their raw id, and
     /// everything else is matched by shape, most specific first.
     /// </summary>
-    public static (string, PartyKeyType) MakeKey(string str, EboParty? party, bool isExternal = false) {
-        Guard.NotNull(str, nameof(str));
-        var trimmed = str.Trim();
+    public static (string, PartyKeyType) MakeKey(string fiscalId, EboParty? party, bool isExternal = false) {
+        Guard.NotNull(fiscalId, nameof(fiscalId));
+        var trimmed = fiscalId.Trim();
 
         if (isExternal) {
             return ("ext--" + trimmed, PartyKeyType.External);
