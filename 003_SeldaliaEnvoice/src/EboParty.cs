@@ -29,13 +29,13 @@ public class EboParty
 		// First() throws when no legal entity has a non-blank registration name, so a party
 		// without one cannot be read.
 		var legalName = legals.Select(r => r.RegistrationName?.Value?.Trim()).Where(r => !string.IsNullOrWhiteSpace(r)).First()!;
-		var regName = legals.Select(r => r.CompanyLegalForm?.Value?.Trim()).Where(r => !string.IsNullOrWhiteSpace(r)).FirstOrDefault();
+		var legalForm = legals.Select(r => r.CompanyLegalForm?.Value?.Trim()).Where(r => !string.IsNullOrWhiteSpace(r)).FirstOrDefault();
 		// Only the first tax scheme entry is kept.
 		var taxScheme = (ublParty.PartyTaxScheme ?? []).FirstOrDefault();
 
 		return new EboParty
 		{
-			LegalId = legalEntityId, LegalName = legalName, LegalForm = regName,
+			LegalId = legalEntityId, LegalName = legalName, LegalForm = legalForm,
 			TaxId = taxScheme?.CompanyID?.Value?.Trim(), TaxScheme = taxScheme?.TaxScheme?.ID.Value?.Trim(),
 			PartyId = (ublParty.PartyIdentification ?? []).Where(r => r.ID?.Value is not null).Select(r => EboIdWithScheme.FromUbl(r.ID)).FirstOrDefault(),
 			EndpointId = ublParty.EndpointID?.Value is null ? null : EboIdWithScheme.FromUbl(ublParty.EndpointID),
