@@ -11,8 +11,8 @@ public static class EboParser
 {
     public static EboInvoiceWithFiles ParseMessage(byte[] bytes, EnvoiceMessageFormat format)
     {
-        using var str = new MemoryStream(bytes);
-        return ParseMessage(str, format);
+        using var stream = new MemoryStream(bytes);
+        return ParseMessage(stream, format);
     }
 
     public static EboInvoiceWithFiles ParseMessage(Stream stream, EnvoiceMessageFormat format)
@@ -29,8 +29,8 @@ public static class EboParser
 
     public static EboInvoiceWithFiles ParseInvoice(byte[] bytes)
     {
-        using var str = new MemoryStream(bytes);
-        return ParseInvoice(str);
+        using var stream = new MemoryStream(bytes);
+        return ParseInvoice(stream);
     }
 
     public static EboInvoiceWithFiles ParseInvoice(Stream stream)
@@ -48,25 +48,25 @@ public static class EboParser
 
     public static EboInvoiceWithFiles ParseCreditNote(byte[] bytes)
     {
-        using var str = new MemoryStream(bytes);
-        return ParseCreditNote(str);
+        using var stream = new MemoryStream(bytes);
+        return ParseCreditNote(stream);
     }
 
     public static EboInvoiceWithFiles ParseCreditNote(Stream stream)
     {
         var xmlSerializer = new XmlSerializer(typeof(CreditNoteType));
         // Same rule as for invoices: this check only catches a root that is not a credit note.
-        if (xmlSerializer.Deserialize(stream) is not CreditNoteType invoice)
+        if (xmlSerializer.Deserialize(stream) is not CreditNoteType creditNote)
         {
             throw new Exception("Failed to parse credit note");
         }
 
-        return EboInvoice.FromUbl(invoice);
+        return EboInvoice.FromUbl(creditNote);
     }
 
     public static string SerializeInvoice(EboInvoiceWithFiles invoice)
     {
-        var ou = EboInvoice.ToInvoiceUbl(invoice);
+        var ublInvoice = EboInvoice.ToInvoiceUbl(invoice);
     
         var xmlSerializer = new XmlSerializer(typeof(InvoiceType));
         
@@ -78,13 +78,13 @@ public static class EboParser
         
         using var sw = new Utf8StringWriter();
         // UTF8Encoding(false) keeps a byte-order mark out of the output.
-        using var wr = XmlWriter.Create(sw, new XmlWriterSettings
+        using var writer = XmlWriter.Create(sw, new XmlWriterSettings
         {
             Indent = true,
             Encoding = new System.Text.UTF8Encoding(false)
         });
         
-        xmlSerializer.Serialize(wr, ou, namespaces);
+        xmlSerializer.Serialize(writer, ublInvoice, namespaces);
         
         return sw.ToString();
     }
