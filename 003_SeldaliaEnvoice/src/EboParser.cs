@@ -73,8 +73,8 @@ public static class EboParser
         // Registering the cbc and cac prefixes makes the output use the conventional UBL prefixes
         // instead of serializer-generated ones.
         var namespaces = new XmlSerializerNamespaces();
-        namespaces.Add("cbc", "urn:oasis:names:specification:ubl:schema:xsd:CommonBasicComponents-2");
-        namespaces.Add("cac", "urn:oasis:names:specification:ubl:schema:xsd:CommonAggregateComponents-2");
+        namespaces.Add("cbc", EboConstants.XmlNamespaces.CommonBasicComponents2);
+        namespaces.Add("cac", EboConstants.XmlNamespaces.CommonAggregateComponents);
         
         using var sw = new Utf8StringWriter();
         // UTF8Encoding(false) keeps a byte-order mark out of the output.
