@@ -94,37 +94,37 @@ public static class EnvoiceFiles
 			}
 		}
 
-		if (elementName == "Invoice")
+		if (elementName == EboConstants.XmlElements.UblInvoice)
 		{
-			return nsSet.Contains("urn:oasis:names:specification:ubl:schema:xsd:Invoice-2")
+			return nsSet.Contains(EboConstants.XmlNamespaces.UblInvoice)
 				? EnvoiceFileFormat.UblInvoice
 				: EnvoiceFileFormat.Unknown;
 		}
 
-		if (elementName == "CreditNote")
+		if (elementName == EboConstants.XmlElements.UblCreditNote)
 		{
-			return nsSet.Contains("urn:oasis:names:specification:ubl:schema:xsd:CreditNote-2")
+			return nsSet.Contains(EboConstants.XmlNamespaces.UblCreditNote)
 				? EnvoiceFileFormat.UblCreditNote
 				: EnvoiceFileFormat.Unknown;
 		}
 
-		if (elementName == "Signature")
+		if (elementName == EboConstants.XmlElements.Signature)
 		{
-			return nsSet.Contains("http://www.w3.org/2000/09/xmldsig#")
+			return nsSet.Contains(EboConstants.XmlNamespaces.Signature)
 				? EnvoiceFileFormat.Signature
 				: EnvoiceFileFormat.Unknown;
 		}
 
 		// A header is a reply or an error notice depending on its namespace; the notice namespace
 		// string must match exactly as written.
-		if (elementName == "header")
+		if (elementName == EboConstants.XmlElements.AnafHeader)
 		{
-			if (nsSet.Contains("mfp:anaf:dgti:spv:reqMesaj:v1"))
+			if (nsSet.Contains(EboConstants.XmlNamespaces.DocumentReply))
 			{
 				return EnvoiceFileFormat.Reply;
 			}
 
-			if (nsSet.Contains("mfp:anaf:dgti:efactura:mesajEroriFactuta:v1"))
+			if (nsSet.Contains(EboConstants.XmlNamespaces.Notice))
 			{
 				return EnvoiceFileFormat.Notice;
 			}
