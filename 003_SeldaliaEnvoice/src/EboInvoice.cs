@@ -250,13 +250,13 @@ public class EboInvoice
     /// CreditNoteLine is dereferenced without a null check.
     /// </summary>
     public static EboInvoiceWithFiles FromUbl(
-        CreditNoteType ublInvoice)
+        CreditNoteType ublCreditNote)
     {
         // Shared attachment bucket, filled while the additional document references are mapped.
         // Entries with the same key collapse into one.
         var fileBucket = new Dictionary<string, EboEmbeddedFile>();
         // Trimmed once so that totals and taxes are created with the same currency code.
-        var currencyCode = ublInvoice.DocumentCurrencyCode.Value.Trim();
+        var currencyCode = ublCreditNote.DocumentCurrencyCode.Value.Trim();
 
         // AdditionalDocuments is mapped inside the initializer before EmbeddedFiles reads the
         // bucket, so the order of these two assignments matters.
@@ -264,56 +264,56 @@ public class EboInvoice
         {
             Invoice = new EboInvoice
             {
-                Id = ublInvoice.ID.Value.Trim(),
+                Id = ublCreditNote.ID.Value.Trim(),
                 SourceFormat = EnvoiceMessageFormat.UblCreditNote,
-                IssueDate = ublInvoice.IssueDate.Value.Date.ToDateOnly(),
-                PreviousInvoices = EboInvoiceReference.FromUblList(ublInvoice.BillingReference),
-                DocumentType = EboConstants.Enums.GetDocumentType(ublInvoice.CreditNoteTypeCode.Value),
-                DocumentCurrencyCode = ublInvoice.DocumentCurrencyCode.Value.Trim(),
-                TaxCurrencyCode = ublInvoice.TaxCurrencyCode?.Value?.Trim(),
-                TaxPointDate = ublInvoice.TaxPointDate?.Value.NullIfDefault().ToDateOnly(),
-                BuyerReference = ublInvoice.BuyerReference?.Value?.Trim(),
+                IssueDate = ublCreditNote.IssueDate.Value.Date.ToDateOnly(),
+                PreviousInvoices = EboInvoiceReference.FromUblList(ublCreditNote.BillingReference),
+                DocumentType = EboConstants.Enums.GetDocumentType(ublCreditNote.CreditNoteTypeCode.Value),
+                DocumentCurrencyCode = ublCreditNote.DocumentCurrencyCode.Value.Trim(),
+                TaxCurrencyCode = ublCreditNote.TaxCurrencyCode?.Value?.Trim(),
+                TaxPointDate = ublCreditNote.TaxPointDate?.Value.NullIfDefault().ToDateOnly(),
+                BuyerReference = ublCreditNote.BuyerReference?.Value?.Trim(),
 
-                ContractReference = ublInvoice.ContractDocumentReference?.FirstOrDefault()?.ID?.Value?.Trim(),
-                OrderBuyerReference = ublInvoice.OrderReference?.ID.Value?.Trim(),
-                AccountingReference = ublInvoice.AccountingCost?.Value?.Trim(),
-                OrderSellerReference = ublInvoice.OrderReference?.SalesOrderID?.Value?.Trim(),
-                PaymentTermsNote = ublInvoice.PaymentTerms?.FirstOrDefault()?.Note?.FirstOrDefault()?.Value?.Trim(),
+                ContractReference = ublCreditNote.ContractDocumentReference?.FirstOrDefault()?.ID?.Value?.Trim(),
+                OrderBuyerReference = ublCreditNote.OrderReference?.ID.Value?.Trim(),
+                AccountingReference = ublCreditNote.AccountingCost?.Value?.Trim(),
+                OrderSellerReference = ublCreditNote.OrderReference?.SalesOrderID?.Value?.Trim(),
+                PaymentTermsNote = ublCreditNote.PaymentTerms?.FirstOrDefault()?.Note?.FirstOrDefault()?.Value?.Trim(),
 
-                Notes = ublInvoice.Note?.Where(r => !r.Value.IsNullOrWhitespace()).Select(x => x.Value.Trim()).ToList() ?? new List<string>(),
-                InvoicePeriod = ublInvoice.InvoicePeriod?.Select(x => EboInvoicePeriod.FromUbl(x)).FirstOrDefault(),
+                Notes = ublCreditNote.Note?.Where(r => !r.Value.IsNullOrWhitespace()).Select(x => x.Value.Trim()).ToList() ?? new List<string>(),
+                InvoicePeriod = ublCreditNote.InvoicePeriod?.Select(x => EboInvoicePeriod.FromUbl(x)).FirstOrDefault(),
 
-                AdditionalDocuments = ublInvoice.AdditionalDocumentReference?
+                AdditionalDocuments = ublCreditNote.AdditionalDocumentReference?
                     .Select((r, i) => EboDocumentReferenceWithAttachment.FromUbl(r, i, fileBucket))
                     .ToList() ?? new List<EboDocumentReferenceWithAttachment>(),
 
-                Seller = EboParty.FromUbl(ublInvoice.AccountingSupplierParty.Party),
+                Seller = EboParty.FromUbl(ublCreditNote.AccountingSupplierParty.Party),
 
-                Buyer = EboParty.FromUbl(ublInvoice.AccountingCustomerParty.Party),
+                Buyer = EboParty.FromUbl(ublCreditNote.AccountingCustomerParty.Party),
 
-                PaymentMeans = ublInvoice.PaymentMeans?
+                PaymentMeans = ublCreditNote.PaymentMeans?
                     .Select(r => EboPaymentMeans.FromUbl(r))
                     .ToList() ?? new List<EboPaymentMeans>(),
 
                 MonetaryTotal = EboMonetaryTotal.FromUbl(
-                    ublInvoice.LegalMonetaryTotal,
+                    ublCreditNote.LegalMonetaryTotal,
                     currencyCode
                 ),
 
                 TaxBreakdown = EboTaxBreakdown.FromUbl(
-                    ublInvoice.TaxTotal,
+                    ublCreditNote.TaxTotal,
                     currencyCode
                 ),
 
-                AllowanceCharges = ublInvoice.AllowanceCharge?
+                AllowanceCharges = ublCreditNote.AllowanceCharge?
                 .Select(x => EboAllowanceCharge.FromUbl(x))
                 .ToList() ?? new List<EboAllowanceCharge>(),
 
-                Lines = ublInvoice.CreditNoteLine
+                Lines = ublCreditNote.CreditNoteLine
                     .Select(r => EboInvoiceLine.FromUbl(r))
                     .ToList(),
 
-                Delivery = ublInvoice.Delivery?
+                Delivery = ublCreditNote.Delivery?
                     .Select(r => EboDelivery.FromUbl(r))
                     .FirstOrDefault()
             },
