@@ -34,12 +34,12 @@ public class EboInvoicePeriod
   /// <summary>
   /// Converts an Invoice period back to its UBL equivalent
   /// </summary>
-  /// <param name="ublPeriod">The Invoice Period</param>
+  /// <param name="eboPeriod">The Invoice Period</param>
   /// <returns>The UBL PeriodType</returns>
-  public static PeriodType ToUbl(EboInvoicePeriod ublPeriod) => new()
+  public static PeriodType ToUbl(EboInvoicePeriod eboPeriod) => new()
   {
-    DescriptionCode = ublPeriod.DescriptionCode != null ? [new CodeType {Value = ((int) ublPeriod.DescriptionCode)!.ToString()}] : null,
-    StartDate = ublPeriod.StartDate == null ? null : (DateType?) ublPeriod.StartDate.Value.ToDateTime(),
-    EndDate = ublPeriod.EndDate == null ? null : (DateType?) ublPeriod.EndDate.Value.ToDateTime()
+    DescriptionCode = eboPeriod.DescriptionCode != null ? [new CodeType {Value = ((int) eboPeriod.DescriptionCode).ToString()}] : null,
+    StartDate = eboPeriod.StartDate == null ? null : (DateType?) eboPeriod.StartDate.Value.ToDateTime(),
+    EndDate = eboPeriod.EndDate == null ? null : (DateType?) eboPeriod.EndDate.Value.ToDateTime()
   };
 }
