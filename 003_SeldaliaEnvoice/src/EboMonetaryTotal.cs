@@ -49,7 +49,7 @@ public class EboMonetaryTotal
     /// </summary>
     public static (MonetaryTotalType ublTotal, List<TaxTotalType> taxTotals) ToUbl(EboMonetaryTotal eboTotal)
     {
-        MonetaryTotalType r = new()
+        MonetaryTotalType ublTotal = new()
         {
             PayableAmount = EboCurrencyAmount.ToUbl(eboTotal.PayableAmount),
             LineExtensionAmount = EboCurrencyAmount.ToUbl(eboTotal.LineTotalAmount),
@@ -61,6 +61,6 @@ public class EboMonetaryTotal
             PayableRoundingAmount = EboCurrencyAmount.ToUbl(eboTotal.PayableRoundingAmount)
         };
         // The tax totals list is always empty; callers must build tax totals on their own.
-        return (r, []);
+        return (ublTotal, []);
     }
 }
