@@ -77,29 +77,29 @@ public class EboDocumentReferenceWithAttachment : EboDocumentReference
         // external URL gets a null Attachment.
         if (docRef.Attachment?.__EmbeddedDocumentBinaryObject?.__Value != null)
         {
-            var embeddedFile = docRef.Attachment.EmbeddedDocumentBinaryObject;
+            var binaryObject = docRef.Attachment.EmbeddedDocumentBinaryObject;
             var key = MakeFileKey(index, doc.Id.Id);
             attachment = new EboAttachment
             {
-                FileName = embeddedFile.filename,
-                MimeType = embeddedFile.mimeCode,
-                Size = embeddedFile.Value.Length,
+                FileName = binaryObject.filename,
+                MimeType = binaryObject.mimeCode,
+                Size = binaryObject.Value.Length,
                 FileKey = key
             };
-            var embeddedStuff = new EboEmbeddedFile
+            var embeddedFile = new EboEmbeddedFile
             {
                 Size = attachment.Size,
-                Content = embeddedFile.Value,
+                Content = binaryObject.Value,
                 FileName = attachment.FileName,
                 MimeType = attachment.MimeType,
                 Key = key
             };
             // Dictionary.Add throws if the key already exists, so the same index and id must not
             // be passed twice into one bucket.
-            fileBucket.Add(key, embeddedStuff);
+            fileBucket.Add(key, embeddedFile);
         }
 
-        var outDoc = new EboDocumentReferenceWithAttachment
+        return new EboDocumentReferenceWithAttachment
         {
             Id = doc.Id,
             TypeCode = doc.TypeCode,
@@ -107,8 +107,6 @@ public class EboDocumentReferenceWithAttachment : EboDocumentReference
             ExternalUrl = docRef.Attachment?.ExternalReference?.URI?.Value?.Trim().NullIfWhitespace(),
             Attachment = attachment
         };
-
-        return outDoc;
     }
 
     /// <summary>
@@ -155,13 +153,13 @@ public class EboDocumentReferenceWithAttachment : EboDocumentReference
         var key = MakeFileKey(index, eboDoc.Id.Id);
         if (fileBucket.ContainsKey(key))
         {
-            var embeddedStuff = fileBucket[key];
+            var embeddedFile = fileBucket[key];
             outDoc.Attachment ??= new AttachmentType();
             outDoc.Attachment.EmbeddedDocumentBinaryObject = new BinaryObjectType
             {
-                Value = embeddedStuff.Content,
-                filename = embeddedStuff.FileName,
-                mimeCode = embeddedStuff.MimeType
+                Value = embeddedFile.Content,
+                filename = embeddedFile.FileName,
+                mimeCode = embeddedFile.MimeType
             };
         }
 
