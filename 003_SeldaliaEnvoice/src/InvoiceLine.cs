@@ -71,7 +71,7 @@ public class InvoiceLine
             AccountingReference = parsedLine.AccountingReference,
             InvoicedQuantity    = parsedLine.InvoicedQuantity.Value,
             InvoicePeriod       = parsedLine.InvoicePeriod is null ? null : InvoicePeriod.FromEbo(parsedLine.InvoicePeriod),
-            Product             = InvoiceProduct.FromUbl(ctx, parsedLine.Product),
+            Product             = InvoiceProduct.FromEbo(ctx, parsedLine.Product),
         };
         
         // Zero-amount allowances and charges are skipped. Because of that, the suffix index i

@@ -17,7 +17,7 @@ public class InvoiceProduct {
     /// Ids, names and values that are blank or punctuation only are dropped; the origin country and
     /// the standard id stay null when the source has none.
     /// </summary>
-    public static InvoiceProduct FromUbl(InvoiceBuilderCtx ctx, EboLineProduct product) {
+    public static InvoiceProduct FromEbo(InvoiceBuilderCtx ctx, EboLineProduct product) {
         return new InvoiceProduct {
             SellerId = StrUtils.NullIfWhitespacePunctuation(product.SellerId),
             BuyerId = StrUtils.NullIfWhitespacePunctuation(product.BuyerId),
