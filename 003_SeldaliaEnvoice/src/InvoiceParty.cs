@@ -59,11 +59,11 @@ public class InvoiceParty {
             if (!StrUtils.IsNullOrWhitespace(fiscalId)) {
                 // Removes the country prefix so the digits match wherever they appear, e.g.
                 // "RO12345" strips "12345".
-                var fiscalDigits = fiscalId!.Replace("RO", "", StringComparison.OrdinalIgnoreCase);
+                var fiscalDigits = fiscalId!.Replace(EboConstants.Romanian.CountryCode, "", StringComparison.OrdinalIgnoreCase);
                 if (fiscalDigits.Length > 0) {
                     rest = rest.Replace(fiscalDigits, "", StringComparison.OrdinalIgnoreCase);
                 }
-                rest = rest.Replace("RO", "", StringComparison.OrdinalIgnoreCase);
+                rest = rest.Replace(EboConstants.Romanian.CountryCode, "", StringComparison.OrdinalIgnoreCase);
             }
 
             // Whatever is left after stripping punctuation and whitespace decides the result; if
