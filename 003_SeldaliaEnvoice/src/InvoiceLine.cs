@@ -70,8 +70,8 @@ public class InvoiceLine
             OrderLineReference  = parsedLine.OrderLineReference,
             AccountingReference = parsedLine.AccountingReference,
             InvoicedQuantity    = parsedLine.InvoicedQuantity.Value,
-            InvoicePeriod       = parsedLine.InvoicePeriod is null ? null : Envoice.InvoicePeriod.FromEbo(parsedLine.InvoicePeriod),
-            Product             = InvoiceProduct.FromUbl(ctx, parsedLine.Product),
+            InvoicePeriod       = parsedLine.InvoicePeriod is null ? null : InvoicePeriod.FromEbo(parsedLine.InvoicePeriod),
+            Product             = InvoiceProduct.FromEbo(ctx, parsedLine.Product),
         };
         
         // Zero-amount allowances and charges are skipped. Because of that, the suffix index i
@@ -88,7 +88,7 @@ public class InvoiceLine
                 {
                 Id            = $"{parsedLine.Id}.{i + 1}",
                 LineSource    = InvoiceLineSource.LineExtension,
-                Measurement   = InvoiceMeasurement.FromCode(ctx, "XPP"),
+                Measurement   = InvoiceMeasurement.FromCode(ctx, EboConstants.Data.LineExtensionQuantityCode),
                 Display       = new InvoiceLineDisplay
                 {
                     Amount     = amount,
@@ -117,7 +117,7 @@ public class InvoiceLine
                 {
                 Id          = $"inv.{i + 1}",
                 LineSource  = InvoiceLineSource.InvoiceExtension,
-                Measurement = InvoiceMeasurement.FromCode(ctx, "XPP"),
+                Measurement = InvoiceMeasurement.FromCode(ctx, EboConstants.Data.LineExtensionQuantityCode),
                 Display     = new InvoiceLineDisplay
                 {
                     Price      = amount,
