@@ -12,15 +12,15 @@ public class InitConnectionInterceptor : IDbConnectionInterceptor
 
     public void ConnectionOpened(DbConnection connection, ConnectionEndEventData eventData)
     {
-        using var setFsync = connection.CreateCommand();
+        using var pragmaCommand = connection.CreateCommand();
         // page_size only takes effect on a database that has no pages yet or after VACUUM.
-        setFsync.CommandText =
+        pragmaCommand.CommandText =
             """
                         PRAGMA page_size=16384;
                         PRAGMA TEMP_STORE=MEMORY;
                         PRAGMA cache_size=2000;
             """;
-        setFsync.ExecuteNonQuery();
+        pragmaCommand.ExecuteNonQuery();
     }
 
     public Task ConnectionOpenedAsync(DbConnection connection, ConnectionEndEventData eventData, CancellationToken cancellationToken = default)
