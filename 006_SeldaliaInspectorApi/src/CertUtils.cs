@@ -85,7 +85,7 @@ public static class CertUtils
             if (!derTypes.Contains(rdnType))
             {
                 throw new NotSupportedException(
-                    $"Unknown tag type {(UniversalTagNumber)rdnType} for attr {attrName}");
+                    $"Unknown tag type {rdnType} for attr {attrName}");
             }
 
             var strVal = attrValue.ReadCharacterString(rdnType);
