@@ -338,7 +338,7 @@ public class AnafReportingProcess(AppArguments appArguments) : IHostedService
         try
         {
             listener.Start();
-            return ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            return ((IPEndPoint)listener.LocalEndpoint).Port;
         }
         finally
         {
