@@ -47,7 +47,6 @@ public class MeasurementSeeder(InspectorDbContext ctx) : ISeedRunner, IHashableS
     public string GetSeedHash()
     {
         // Taken from the same reader that supplies the seeded rows.
-        var hash = DefaultMeasurementsReader.GetHash();
-        return hash;
+        return DefaultMeasurementsReader.GetHash();
     }
 }
