@@ -50,15 +50,15 @@ public static class DatabaseSetup
 		// One scope serves migration and seeding so both use the same container lifetime.
 		using var scope = app.Services.CreateScope();
 
-		var startTimestamp1 = Stopwatch.GetTimestamp();
+		var migrationStartTimestamp = Stopwatch.GetTimestamp();
 		// Blocks synchronously because startup must not continue until the schema is current;
 		// seeding assumes migrated tables.
 		RunMigrations(scope).GetAwaiter().GetResult();
-		Serilog.Log.Information("[Startup] Done migrating database in {Elapsed}ms", Stopwatch.GetElapsedTime(startTimestamp1).TotalMilliseconds);
+		Serilog.Log.Information("[Startup] Done migrating database in {Elapsed}ms", Stopwatch.GetElapsedTime(migrationStartTimestamp).TotalMilliseconds);
 
-		var startTimestamp2 = Stopwatch.GetTimestamp();
+		var seedingStartTimestamp = Stopwatch.GetTimestamp();
 		RunSeeding(scope).GetAwaiter().GetResult();
-		Serilog.Log.Information("[Startup] Done seeding database in {Elapsed}ms", Stopwatch.GetElapsedTime(startTimestamp2).TotalMilliseconds);
+		Serilog.Log.Information("[Startup] Done seeding database in {Elapsed}ms", Stopwatch.GetElapsedTime(seedingStartTimestamp).TotalMilliseconds);
 	}
 
 	private static async Task RunMigrations(IServiceScope scope)
