@@ -78,9 +78,9 @@ public class KnownCertsSeeder : ISeedRunner, IHashableSeedRunner
     {
         var certs = InspectorResourceManager.GetCertificates();
         using var md5 = System.Security.Cryptography.MD5.Create();
-        foreach (var x in certs)
+        foreach (var resource in certs)
         {
-            md5.TransformBlock(x.Bytes, 0, x.Bytes.Length, null, 0);
+            md5.TransformBlock(resource.Bytes, 0, resource.Bytes.Length, null, 0);
         }
 
         // Finishing the transform with an empty final block is what fills md5.Hash.
