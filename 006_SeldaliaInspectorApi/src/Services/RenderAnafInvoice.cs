@@ -32,7 +32,7 @@ public class RenderAnafInvoice
         var render = await reportingProcess.GenerateReport(new()
         {
             Content = invoice.Bytes,
-            MessageFormat = (EnvoiceMessageFormat)((int)msg.DocumentType == 381 ? 2 : 1),
+            MessageFormat = msg.DocumentType == EboDocumentType.CreditNote ? EnvoiceMessageFormat.UblCreditNote : EnvoiceMessageFormat.UblInvoice,
             UploadId = msg.UploadId,
             DownloadId = msg.DownloadId,
             UploadDateUtc = msg.UploadDateTime,
