@@ -46,14 +46,11 @@ namespace Seldalia.InspectorApi.Services
 
             // TotalCount adds up the group counts, which gives the number of matched invoices. For
             // example, 5 EUR and 3 USD give 8. With no matches it is 0 and the list is empty.
-            Response r = new Response {
+            return new Response {
                 TotalCount = statsByCurrency.Sum(x => x.Count),
                 StatsByCurrency = ordered,
 
             };
-
-
-            return r;
         }
 
         public class Response {

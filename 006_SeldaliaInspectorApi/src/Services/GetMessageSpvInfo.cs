@@ -32,7 +32,7 @@ public class GetMessageSpvInfo
         // message with its own signature check.
         var signature = await _listSignatures.List(messageId);
 
-        MessageSpvInfo result = new()
+        return new MessageSpvInfo
         {
             DownloadId = message.DownloadId,
             MessageId = message.Id,
@@ -40,7 +40,6 @@ public class GetMessageSpvInfo
             UploadDateTime = message.UploadDateTime,
             SignatureInfo = signature,
         };
-        return result;
     }
 }
 

@@ -101,7 +101,6 @@ public class GetOnboardingStatus
     /// </summary>
     public static bool TryGetExactPath(string path, [NotNullWhen(true)] out string? exactPath)
     {
-        var result = false;
         exactPath = null;
         var dir = new DirectoryInfo(path);
         if (!File.Exists(path) && !dir.Exists)
@@ -134,8 +133,7 @@ public class GetOnboardingStatus
         // combined.
         parts.Reverse();
         exactPath = Path.Combine(parts.ToArray());
-        result = true;
-        return result;
+        return true;
     }
 
     public class Response

@@ -30,12 +30,11 @@ public class GetUpdateStatus
     public async Task<UpdateStatus> Get(string currentVersion)
     {
         var cacheKey = $"{CacheKey}_{currentVersion}";
-        var result = await this._cache.GetOrSetAsync(
+        return await this._cache.GetOrSetAsync(
             cacheKey,
             async _ => { return await this.GetFresh(currentVersion); },
             TimeSpan.FromMinutes(5)
         );
-        return result;
     }
 
     private async Task<UpdateStatus> GetFresh(string currentVersion)
@@ -57,7 +56,7 @@ public class GetUpdateStatus
 
         // No NewVersion from the server means no update; LatestRelease stays null. DisplayVersion
         // is built as major.minor.patch, e.g. 2, 4, 1 gives "2.4.1".
-        var status = new UpdateStatus()
+        return new UpdateStatus()
         {
             LatestRelease = updateInfo.NewVersion == null
                 ? null
@@ -68,8 +67,6 @@ public class GetUpdateStatus
                     Description = updateInfo.NewVersion.Description,
                 }
         };
-
-        return status;
     }
 }
 

@@ -116,8 +116,7 @@ public class ImporterProgressStore
                 if (currentJob.Status == ImporterJobStatus.Faulted)
                     return currentJob;
 
-                var cloned = currentJob with { Status = ImporterJobStatus.Complete, ImportJobId = importJobId, CompletedAt = DateTime.UtcNow };
-                return cloned;
+                return currentJob with { Status = ImporterJobStatus.Complete, ImportJobId = importJobId, CompletedAt = DateTime.UtcNow };
             });
     }
 

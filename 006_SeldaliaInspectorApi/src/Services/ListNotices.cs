@@ -105,12 +105,10 @@ namespace Seldalia.InspectorApi.Services {
 
             // IsEmptyArchive is true only when this filtered list is empty and no notice exists at
             // all; the AnyAsync query runs only when the list is empty.
-            var result = new Response {
+            return new Response {
                 Items = messages,
                 IsEmptyArchive = messages.Count == 0 && !await _db.DocNotices.AnyAsync()
             };
-
-            return result;
         }
     }
 }

@@ -12,7 +12,7 @@ public class ListSchemaMessagesByValuePath(InspectorDbContext db)
     /// </summary>
     public async Task<List<ValuePathMessage>> List(string path, string value)
     {
-        var results = await db.Messages
+        return await db.Messages
             .Join(db.SchemaPathValues, msg => msg.Id, spv => spv.MessageId,
                 (msg, spv) => new { msg, spv })
             .Where(h => h.spv.Path == path && h.spv.Value == value)
@@ -23,7 +23,6 @@ public class ListSchemaMessagesByValuePath(InspectorDbContext db)
                 UploadId = h.msg.UploadId
             })
             .ToListAsync();
-        return results;
     }
 }
 

@@ -26,14 +26,13 @@ public class ListTrackedClients
     public async Task<List<TrackedClient>> List()
     {
         var records = await db.TrackedClients.ToListAsync();
-        var ret = records.Select(r => new TrackedClient
+        return records.Select(r => new TrackedClient
         {
             Id = r.Id,
             Name = r.Name,
             PartnerKey = r.PartnerKey,
             FiscalId = r.FiscalId,
         }).ToList();
-        return ret;
     }
 
 }
