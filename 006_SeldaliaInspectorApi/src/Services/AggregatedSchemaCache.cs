@@ -4,7 +4,7 @@ namespace Seldalia.InspectorApi.Services;
 /// <summary>
 /// A singleton shared across requests, so every access takes a lock on the dictionary.
 /// </summary>
-[Service(Lifetime = Microsoft.Extensions.DependencyInjection.ServiceLifetime.Singleton)]
+[Service(Lifetime = ServiceLifetime.Singleton)]
 public class AggregatedSchemaCache
 {
     private readonly Dictionary<EnvoiceFileFormat, string> _storage = new();

@@ -71,7 +71,7 @@ public class DateRange
 /// </summary>
 public class InvoiceQueryEntry
 {
-    public Data.DbSpvDocInvoice Invoice { get; set; }
+    public DbSpvDocInvoice Invoice { get; set; }
     public bool HasValidSig { get; set; }
 }
     

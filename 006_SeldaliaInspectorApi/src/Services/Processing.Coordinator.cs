@@ -39,7 +39,7 @@ public class ImportFiles(
             var t0 = Stopwatch.GetTimestamp();
             await Parser.WriteAsync(file);
             var delta = Stopwatch.GetElapsedTime(t0).Ticks;
-            System.Threading.Interlocked.Add(ref WaitParserTicks, delta);
+            Interlocked.Add(ref WaitParserTicks, delta);
         }
 
         public async Task StoreAdd(BufferedEntitySet set)
@@ -47,7 +47,7 @@ public class ImportFiles(
             var t0 = Stopwatch.GetTimestamp();
             await Store.AddAsync(set);
             var delta = Stopwatch.GetElapsedTime(t0).Ticks;
-            System.Threading.Interlocked.Add(ref WaitStoreTicks, delta);
+            Interlocked.Add(ref WaitStoreTicks, delta);
         }
 
         public void AddErrorToSet(BufferedEntitySet set, CandidateFile candidate, FileErrorType errorType)
