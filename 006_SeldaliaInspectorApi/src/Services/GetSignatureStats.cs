@@ -131,7 +131,7 @@ public class GetSignatureStats
             IsEmptyArchive = false,
         };
         // Empty only when certificates, replies and invoices are all zero.
-        if(response.TotalCertificates==0&&response.TotalReplies==0&response.TotalInvoices==0)
+        if(response.TotalCertificates==0&&response.TotalReplies==0&&response.TotalInvoices==0)
         {
             response.IsEmptyArchive = true;
         }

@@ -291,7 +291,7 @@ public record ImporterJobProgress
                 // failed; Discovered files count only in the divisor. For example, 30 done out of
                 // 40 discovered gives 0.75 * 75 = 56.25, truncated to 56. The 1..75 range is
                 // reserved for collecting files.
-                var percent = ((stats.ProcessedCounts.Total + stats.ErrorCounts.Total) * 1 / (double)stats.DiscoveredFiles) * PercentAtCollectingFilesMax;
+                var percent = ((stats.ProcessedCounts.Total + stats.ErrorCounts.Total) / (double)stats.DiscoveredFiles) * PercentAtCollectingFilesMax;
                 stats.ProgressPercent = Math.Min(PercentAtCollectingFilesMax, (int)percent);
                 break;
             }
