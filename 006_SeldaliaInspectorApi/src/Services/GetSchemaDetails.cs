@@ -40,19 +40,19 @@ public class GetSchemaDetails(InspectorDbContext db, AggregatedSchemaCache schem
 
         // Statistics are grouped into one XmlSchemaStats per message, keyed by message id.
         var xmlStats = new Dictionary<long, XmlSchemaStats>();
-        foreach (var db in schemaStats)
+        foreach (var row in schemaStats)
         {
-            var xml = xmlStats.GetValueOrDefault(db.MessageId);
-            if (xml == null)
+            var messageStats = xmlStats.GetValueOrDefault(row.MessageId);
+            if (messageStats == null)
             {
-                xml = new XmlSchemaStats();
-                xmlStats[db.MessageId] = xml;
+                messageStats = new XmlSchemaStats();
+                xmlStats[row.MessageId] = messageStats;
             }
             // A later row with the same path in the same message replaces the earlier one.
-            xml.PathStats[db.Path] = new ElementStats
+            messageStats.PathStats[row.Path] = new ElementStats
             {
-                Path = db.Path,
-                CountRange = new MinMax(db.MinCount, db.MaxCount),
+                Path = row.Path,
+                CountRange = new MinMax(row.MinCount, row.MaxCount),
             };
         }
 
