@@ -29,10 +29,10 @@ public class GetParsedInvoice
             default: throw new Exception($"unknown file type {format}");
         }
 
-        var xml = EboParser.ParseMessage(blob.Bytes, format);
+        var invoice = EboParser.ParseMessage(blob.Bytes, format);
         // A null parse result becomes an exception, so callers never receive null.
-        if (xml == null) throw new Exception($"failed to parse msg");
+        if (invoice == null) throw new Exception($"failed to parse msg");
 
-        return xml;
+        return invoice;
     }
 }
