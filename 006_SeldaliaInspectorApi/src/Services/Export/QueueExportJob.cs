@@ -9,7 +9,7 @@ namespace Seldalia.InspectorApi.Services.Export;
 public class QueueExportJob(
     ExporterProgressStore exporterProgressStore,
     IServiceProvider serviceProvider,
-    GetInvoiceExportData getInvoiceStats
+    GetInvoiceExportData getInvoiceExportData
 )
 {
     public class Response
@@ -48,7 +48,7 @@ public class QueueExportJob(
             return new Response { Type = ResponseType.WrongPath, CorrelationId = payload.CorrelationId };
         }
 
-        var exportData = await getInvoiceStats.Get(payload.Filters);
+        var exportData = await getInvoiceExportData.Get(payload.Filters);
         if (!exportData.MessageIds.Any())
         {
             return new Response { Type = ResponseType.NoEntries, CorrelationId = payload.CorrelationId };
@@ -102,17 +102,17 @@ public class QueueExportJob(
         {
             return null;
         }
-        var investPath = path.Trim();
+        var finalPath = path.Trim();
 
         try
         {
-            var fullPath = Path.GetFullPath(investPath);
+            var fullPath = Path.GetFullPath(finalPath);
             if (!Path.IsPathRooted(fullPath))
             {
                 return null;
             }
 
-            investPath = Directory.CreateDirectory(fullPath).FullName;
+            finalPath = Directory.CreateDirectory(fullPath).FullName;
         }
         catch (Exception)
         {
@@ -120,6 +120,6 @@ public class QueueExportJob(
             return null;
         }
 
-        return investPath;
+        return finalPath;
     }
 }
