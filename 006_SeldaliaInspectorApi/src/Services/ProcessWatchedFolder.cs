@@ -160,58 +160,58 @@ public class ReconcileWatchedFolders
     }
 
     private InspectorDbContext _db;
-    private GetFileWatcherTargets _geWatcherTargets;
+    private GetFileWatcherTargets _getWatcherTargets;
     private QueueImportJob _queueImportJob;
 
-    public ReconcileWatchedFolders(InspectorDbContext db, GetFileWatcherTargets geWatcherTargets,
+    public ReconcileWatchedFolders(InspectorDbContext db, GetFileWatcherTargets getWatcherTargets,
         QueueImportJob queueImportJob)
     {
         _db = db;
-        _geWatcherTargets = geWatcherTargets;
+        _getWatcherTargets = getWatcherTargets;
         _queueImportJob = queueImportJob;
     }
 
     public async Task Reconcile()
     {
-        var watcherTargets = await _geWatcherTargets.Get();
+        var watcherTargets = await _getWatcherTargets.Get();
         if (!watcherTargets.Any()) return;
         var filesMissing = new List<string>();
         var filesChanged = new List<string>();
         foreach (var target in watcherTargets)
         {
-            var filesOnDisk = await _db.TrackedFiles
+            var trackedFiles = await _db.TrackedFiles
                 .Where(r => r.Depth == 0 && r.Path.StartsWith(target.Path))
                 .Select(r => new FileCandidate() { Path = r.Path, LastWrite = r.LastWrite }).ToListAsync();
 
-            var diskPaths = filesOnDisk.Select(r => FileHelpers.GetCanonicalPath(r.Path)).ToHashSet();
+            var trackedPaths = trackedFiles.Select(r => FileHelpers.GetCanonicalPath(r.Path)).ToHashSet();
 
             // Files currently on disk that pass the extension filter; a tracked file absent here
             // counts as deleted.
             var allowedFilesOnDisk = ImportHelpers.GetTargets(new List<string>() { target.Path }, target.ExtensionFilter)
                 .ToDictionary(r => FileHelpers.GetCanonicalPath(r));
 
-            foreach (var fileOnDisk in filesOnDisk)
+            foreach (var trackedFile in trackedFiles)
             {
-                if (allowedFilesOnDisk.ContainsKey(FileHelpers.GetCanonicalPath(fileOnDisk.Path)))
+                if (allowedFilesOnDisk.ContainsKey(FileHelpers.GetCanonicalPath(trackedFile.Path)))
                 {
-                    var lastWrite = File.GetLastWriteTimeUtc(fileOnDisk.Path);
+                    var lastWrite = File.GetLastWriteTimeUtc(trackedFile.Path);
                     // Any difference in UTC write time counts as a change, including a tracked
                     // file with no stored time.
-                    if (lastWrite != fileOnDisk.LastWrite)
+                    if (lastWrite != trackedFile.LastWrite)
                     {
-                        filesChanged.Add(fileOnDisk.Path);
+                        filesChanged.Add(trackedFile.Path);
                     }
                 }
                 else
                 {
-                    filesMissing.Add(fileOnDisk.Path);
+                    filesMissing.Add(trackedFile.Path);
                 }
             }
 
             // Allowed files on disk with no tracked row are new, and they are queued along with
             // changed files.
-            var missingFiles = allowedFilesOnDisk.Where(r => !diskPaths.Contains(r.Key)).Select(r => r.Value).ToList();
-            filesChanged.AddRange(missingFiles);
+            var newFiles = allowedFilesOnDisk.Where(r => !trackedPaths.Contains(r.Key)).Select(r => r.Value).ToList();
+            filesChanged.AddRange(newFiles);
         }
 
         // Deleted files are only counted and logged here, never queued or removed.
