@@ -53,18 +53,18 @@ public class ListMessageFiles(InspectorDbContext db, ListLinkedFiles linkedFiles
     private async Task<Result?> GetInvoiceResult(DbSpvMessage message) {
         if (message.MessageType != MessageType.Invoice) return null;
 			
-        var linkedFiles = await db.DocInvoices
+        var embeddedFiles = await db.DocInvoices
             .Where(r => r.Id == message.Id)
             .Select(r => r.EmbeddedFiles)
             .AsNoTracking()
             .FirstOrDefaultAsync();
         // A missing invoice row or one with no embedded files yields no category at all rather
         // than an empty one.
-        if (linkedFiles == null || !linkedFiles.Any()) return null;
+        if (embeddedFiles == null || !embeddedFiles.Any()) return null;
 
         var res = new Result();
 
-        var linkedFilesOut = linkedFiles
+        var embeddedFilesOut = embeddedFiles
             .Select(r => {
                 var extension = FileHelpers.GetCanonicalExtension(r.FileName);
 
@@ -81,11 +81,11 @@ public class ListMessageFiles(InspectorDbContext db, ListLinkedFiles linkedFiles
             })
             .ToList();
 
-        res.Files.AddRange(linkedFilesOut);
+        res.Files.AddRange(embeddedFilesOut);
 
         res.Categories.Add(new FileCategory() {
             Name = "Atașamente",
-            Entries = linkedFilesOut.Select(r => new FileCategoryEntry() {
+            Entries = embeddedFilesOut.Select(r => new FileCategoryEntry() {
                 Key = r.Key,
                 Children = [],
             }).ToList(),
@@ -93,7 +93,7 @@ public class ListMessageFiles(InspectorDbContext db, ListLinkedFiles linkedFiles
 
         // The first embedded attachment is the default; null only if the list were empty, which
         // the check above rules out.
-        res.DefaultSelectionKey = linkedFilesOut.FirstOrDefault()?.Key;
+        res.DefaultSelectionKey = embeddedFilesOut.FirstOrDefault()?.Key;
 
         return res;
     }
