@@ -12,7 +12,7 @@ public class ImportHelpers
     /// </summary>
     public static HashSet<string> GetTargets(List<string> paths, List<string> allowedExtensions)
     {
-        Dictionary<string, string> hashSet = new();
+        Dictionary<string, string> targets = new();
 
         // Only extensions present in both the caller's list and AllowedExtensions are searched, so
         // a caller cannot widen the set beyond .xml and .zip; an empty caller list finds no files
@@ -24,7 +24,7 @@ public class ImportHelpers
             string key = FileHelpers.GetCanonicalPath(path);
             // The first spelling seen for a canonical path wins, whether it came directly or from
             // a directory walk.
-            if (hashSet.ContainsKey(key))
+            if (targets.ContainsKey(key))
             {
                 continue;
             }
@@ -33,7 +33,7 @@ public class ImportHelpers
             // walking a directory are filtered.
             if (File.Exists(path))
             {
-                hashSet.Add(key, path);
+                targets.Add(key, path);
                 continue;
             }
 
@@ -45,12 +45,12 @@ public class ImportHelpers
                     .Where(r => finalExtensions.Contains(r.GetCanonicalExtension()))
                     .ToList())
                 {
-                    hashSet.TryAdd(FileHelpers.GetCanonicalPath(file), file);
+                    targets.TryAdd(FileHelpers.GetCanonicalPath(file), file);
                 }
             }
         }
 
-        return hashSet.Values.ToHashSet();
+        return targets.Values.ToHashSet();
     }
 
     /// <summary>
