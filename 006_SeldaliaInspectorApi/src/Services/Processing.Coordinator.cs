@@ -682,8 +682,8 @@ public class ImportFiles(
             return;
         }
 
-        var certStr = Convert.FromBase64String(r.XmlSigKeyInfo.XmlSigX509Data.X509Certificate);
-        var cert = X509CertificateLoader.LoadCertificate(certStr);
+        var certBytes = Convert.FromBase64String(r.XmlSigKeyInfo.XmlSigX509Data.X509Certificate);
+        var cert = X509CertificateLoader.LoadCertificate(certBytes);
         using var ms = new MemoryStream(candidateFile.Bytes);
 
         var xmlDoc = new XmlDocument();
