@@ -12,8 +12,8 @@ public class WriteExtractedFile
     /// </summary>
     public async Task<string> Write(byte[] bytes, string fileName)
     {
-        var hashPrefix = $"{Guid.NewGuid().ToString().ToLower()}__";
-        var fileNameFull = hashPrefix + fileName;
+        var guidPrefix = $"{Guid.NewGuid().ToString().ToLower()}__";
+        var fileNameFull = guidPrefix + fileName;
         var userTempFolder = Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
             "Temp",
