@@ -611,7 +611,7 @@ public class ImportFiles(
         entitySet.RegistryParties.Add(buyer);
         entitySet.RegistryParties.Add(seller);
 
-        var isInvoiceTotalInverted = stagingInvoice.DocumentType is EboDocumentType.CreditNote or EboDocumentType.CreditNote && stagingInvoice.Totals.DocumentTotal > 0
+        var totalsSign = stagingInvoice.DocumentType is EboDocumentType.CreditNote or EboDocumentType.CreditNote && stagingInvoice.Totals.DocumentTotal > 0
             ? -1
             : 1;
 
@@ -627,10 +627,10 @@ public class ImportFiles(
             DocumentCurrencyCode = stagingInvoice.DocumentCurrencyCode,
             LineCount = stagingInvoice.Lines.Count,
 
-            LineTotal = isInvoiceTotalInverted * (double) stagingInvoice.Totals.LineTotal,
-            TaxTotal = isInvoiceTotalInverted * (double) stagingInvoice.Totals.TaxTotal,
-            DocumentTotal = isInvoiceTotalInverted * (double) stagingInvoice.Totals.DocumentTotal,
-            PayableAmount = isInvoiceTotalInverted * (double) stagingInvoice.Totals.PayableAmount,
+            LineTotal = totalsSign * (double) stagingInvoice.Totals.LineTotal,
+            TaxTotal = totalsSign * (double) stagingInvoice.Totals.TaxTotal,
+            DocumentTotal = totalsSign * (double) stagingInvoice.Totals.DocumentTotal,
+            PayableAmount = totalsSign * (double) stagingInvoice.Totals.PayableAmount,
             PrepaidAmount = (double) stagingInvoice.Totals.PrepaidAmount,
             SellerHash = seller.Hash,
             BuyerHash = buyer.Hash,
