@@ -56,10 +56,10 @@ namespace Seldalia.InspectorApi.Services
       using var myDb = _dbFactory.CreateDbContext();
       // Content is loaded once per distinct hash. Messages that share a hash reuse the same record
       // and each get their own rows.
-      Dictionary<string, DbRegistryFileContent> d = (await myDb.RegistryFileContent.Where(r => hashes.Contains(r.Hash)).AsNoTracking().ToListAsync()).ToDictionary(r => r.Hash);
+      Dictionary<string, DbRegistryFileContent> contentByHash = (await myDb.RegistryFileContent.Where(r => hashes.Contains(r.Hash)).AsNoTracking().ToListAsync()).ToDictionary(r => r.Hash);
       var entities = new BufferedEntitySet();
       foreach (var idHash in idHashes) {
-        var record = d.TryGetValue(idHash.Hash, out var r) ? r : null;
+        var record = contentByHash.TryGetValue(idHash.Hash, out var r) ? r : null;
         // Messages whose hash has no stored content produce no rows at all.
         if (record != null) {
           var data = record.ReadRaw();
