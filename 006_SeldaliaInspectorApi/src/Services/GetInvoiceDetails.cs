@@ -32,10 +32,10 @@ public class GetInvoiceDetails(
     }
     // The context is built with an empty list, so no extra entries beyond the measurement, VATEX
     // and country lookups are available.
-    var payload = Invoice.FromEbo(invCtxFactory.Build([]), parsedInvoice.Invoice);
+    var invoice = Invoice.FromEbo(invCtxFactory.Build([]), parsedInvoice.Invoice);
     var result = new InvoiceMessageDetails
     {
-      Invoice = payload,
+      Invoice = invoice,
       MessageId = invoiceId
     };
 
