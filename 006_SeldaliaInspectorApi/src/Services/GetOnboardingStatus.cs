@@ -65,17 +65,17 @@ public class GetOnboardingStatus
         // registry path that matches a fixed one.
         var paths = new HashSet<string>();
 
-        var hc1Path = @"C:\SAGA C.3.0\e-Factura\".ToUpper().TrimEnd('\\');
-        paths.Add(hc1Path);
+        var sagaCPath = @"C:\SAGA C.3.0\e-Factura\".ToUpper().TrimEnd('\\');
+        paths.Add(sagaCPath);
 
-        var hc2Path = @"C:\SAGA PS.3.0\e-Factura\".ToUpper().TrimEnd('\\');
-        paths.Add(hc2Path);
+        var sagaPsPath = @"C:\SAGA PS.3.0\e-Factura\".ToUpper().TrimEnd('\\');
+        paths.Add(sagaPsPath);
 
-        var hcKeyPath = Registry.GetValue("HKEY_CURRENT_USER\\Software\\SAGA\\SAGASLC", "CaleEFacturi", null)?.ToString()?.ToUpper().TrimEnd('\\');
-        if (!string.IsNullOrWhiteSpace(hcKeyPath)) paths.Add(hcKeyPath);
+        var sagaSlcKeyPath = Registry.GetValue("HKEY_CURRENT_USER\\Software\\SAGA\\SAGASLC", "CaleEFacturi", null)?.ToString()?.ToUpper().TrimEnd('\\');
+        if (!string.IsNullOrWhiteSpace(sagaSlcKeyPath)) paths.Add(sagaSlcKeyPath);
 
-        var opKeyPath = Registry.GetValue("HKEY_CURRENT_USER\\Software\\SAGA\\SAGAPS", "CaleEFacturi", null)?.ToString()?.ToUpper().TrimEnd('\\');
-        if (!string.IsNullOrWhiteSpace(opKeyPath)) paths.Add(opKeyPath);
+        var sagaPsKeyPath = Registry.GetValue("HKEY_CURRENT_USER\\Software\\SAGA\\SAGAPS", "CaleEFacturi", null)?.ToString()?.ToUpper().TrimEnd('\\');
+        if (!string.IsNullOrWhiteSpace(sagaPsKeyPath)) paths.Add(sagaPsKeyPath);
 
         var validPaths = new List<string>();
 
