@@ -39,7 +39,7 @@ public class ImportFiles(
             var t0 = Stopwatch.GetTimestamp();
             await Parser.WriteAsync(file);
             var delta = Stopwatch.GetElapsedTime(t0).Ticks;
-            System.Threading.Interlocked.Add(ref WaitParserTicks, delta);
+            Interlocked.Add(ref WaitParserTicks, delta);
         }
 
         public async Task StoreAdd(BufferedEntitySet set)
@@ -47,7 +47,7 @@ public class ImportFiles(
             var t0 = Stopwatch.GetTimestamp();
             await Store.AddAsync(set);
             var delta = Stopwatch.GetElapsedTime(t0).Ticks;
-            System.Threading.Interlocked.Add(ref WaitStoreTicks, delta);
+            Interlocked.Add(ref WaitStoreTicks, delta);
         }
 
         public void AddErrorToSet(BufferedEntitySet set, CandidateFile candidate, FileErrorType errorType)
@@ -611,7 +611,7 @@ public class ImportFiles(
         entitySet.RegistryParties.Add(buyer);
         entitySet.RegistryParties.Add(seller);
 
-        var isInvoiceTotalInverted = stagingInvoice.DocumentType is EboDocumentType.CreditNote or EboDocumentType.CreditNote && stagingInvoice.Totals.DocumentTotal > 0
+        var totalsSign = stagingInvoice.DocumentType is EboDocumentType.CreditNote or EboDocumentType.CreditNote && stagingInvoice.Totals.DocumentTotal > 0
             ? -1
             : 1;
 
@@ -627,10 +627,10 @@ public class ImportFiles(
             DocumentCurrencyCode = stagingInvoice.DocumentCurrencyCode,
             LineCount = stagingInvoice.Lines.Count,
 
-            LineTotal = isInvoiceTotalInverted * (double) stagingInvoice.Totals.LineTotal,
-            TaxTotal = isInvoiceTotalInverted * (double) stagingInvoice.Totals.TaxTotal,
-            DocumentTotal = isInvoiceTotalInverted * (double) stagingInvoice.Totals.DocumentTotal,
-            PayableAmount = isInvoiceTotalInverted * (double) stagingInvoice.Totals.PayableAmount,
+            LineTotal = totalsSign * (double) stagingInvoice.Totals.LineTotal,
+            TaxTotal = totalsSign * (double) stagingInvoice.Totals.TaxTotal,
+            DocumentTotal = totalsSign * (double) stagingInvoice.Totals.DocumentTotal,
+            PayableAmount = totalsSign * (double) stagingInvoice.Totals.PayableAmount,
             PrepaidAmount = (double) stagingInvoice.Totals.PrepaidAmount,
             SellerHash = seller.Hash,
             BuyerHash = buyer.Hash,
@@ -682,8 +682,8 @@ public class ImportFiles(
             return;
         }
 
-        var certStr = Convert.FromBase64String(r.XmlSigKeyInfo.XmlSigX509Data.X509Certificate);
-        var cert = X509CertificateLoader.LoadCertificate(certStr);
+        var certBytes = Convert.FromBase64String(r.XmlSigKeyInfo.XmlSigX509Data.X509Certificate);
+        var cert = X509CertificateLoader.LoadCertificate(certBytes);
         using var ms = new MemoryStream(candidateFile.Bytes);
 
         var xmlDoc = new XmlDocument();
