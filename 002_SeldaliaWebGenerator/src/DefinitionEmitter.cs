@@ -39,9 +39,9 @@ public class DefinitionEmitter
     private string Emit(GenericDefinitionType genericType)
     {
         string typeString = genericType.Name + "<";
-        foreach (var pp in genericType.GenericArguments)
+        foreach (var argument in genericType.GenericArguments)
         {
-            typeString += pp.ClrType.Name + ", ";
+            typeString += argument.ClrType.Name + ", ";
         }
 
         typeString = typeString.TrimEnd(',', ' ');
@@ -66,8 +66,8 @@ public class DefinitionEmitter
         {
             var value = enumType.Values[v];
             // The last member has no trailing comma.
-            var czas = v == enumType.Values.Count - 1 ? "\n" : ",\n";
-            _tw.WriteAligned($"{value.Name} = {value.Value}{czas}");
+            var separator = v == enumType.Values.Count - 1 ? "\n" : ",\n";
+            _tw.WriteAligned($"{value.Name} = {value.Value}{separator}");
         }
 
         _tw.DecreaseDepth();
@@ -128,8 +128,8 @@ public class DefinitionEmitter
                 var baseUnion = type.InheritsFrom as UnionBase;
                 if (baseUnion != null && baseUnion.Discriminator.Name == p.Name)
                 {
-                    var down = p.Type as EnumType;
-                    if (down == null!)
+                    var discriminatorEnum = p.Type as EnumType;
+                    if (discriminatorEnum == null)
                     {
                         throw new Exception($"Unsupported discriminator type {p.Type}");
                     }
@@ -141,15 +141,15 @@ public class DefinitionEmitter
 
                     // The discriminator is matched as a long, so the stored enum values must be
                     // boxed longs; any other boxed type never compares equal.
-                    var val = down.Values.Where(r => object.Equals(r.Value, (long)(int)ui.DiscriminatorValue)).FirstOrDefault();
-                    if (val == null!)
+                    var discriminatorMember = discriminatorEnum.Values.Where(r => object.Equals(r.Value, (long)(int)ui.DiscriminatorValue)).FirstOrDefault();
+                    if (discriminatorMember == null)
                     {
-                        throw new Exception($"Discriminator value {ui.DiscriminatorValue} not found in {down.Name}");
+                        throw new Exception($"Discriminator value {ui.DiscriminatorValue} not found in {discriminatorEnum.Name}");
                     }
 
                     // Each item narrows the discriminator to a single enum member so TypeScript
                     // can discriminate the union.
-                    _tw.WriteAligned($"{GetPropertyName(p)}: {down.Name}.{val.Name};\n");
+                    _tw.WriteAligned($"{GetPropertyName(p)}: {discriminatorEnum.Name}.{discriminatorMember.Name};\n");
                     continue;
                 }
             }
