@@ -57,7 +57,7 @@ public static class EmitTypeUtils
 
     private static string GetGenericInstanceCallSite(GenericInstanceType genericInstanceType)
     {
-        var joined = string.Join(", ", genericInstanceType.GenericArguments.Select((Func<BasicType, string>)GetTypeCallSite));
+        var joined = string.Join(", ", genericInstanceType.GenericArguments.Select(GetTypeCallSite));
         return $"{genericInstanceType.GenericDefinition.Name}<{joined}>";
     }
 
