@@ -184,8 +184,7 @@ public class JSMethodCall(string methodName, bool isAsync, List<string> genericP
         
         for (var i = 0; i < argValues.Length; i++)
         {
-            var argV = argValues[i] as string;
-            tw.WriteAligned(argV);
+            tw.WriteAligned(argValues[i]);
             
             if (i < argValues.Length - 1)
             {
@@ -235,8 +234,7 @@ public class JSArray(params object[] args)
         
         for (var i = 0; i < argValues.Length; i++)
         {
-            var argV = argValues[i] as string;
-            tw.WriteAligned(argV);
+            tw.WriteAligned(argValues[i]);
             
             if (i < argValues.Length - 1)
             {
