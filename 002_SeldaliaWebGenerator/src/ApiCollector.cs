@@ -22,9 +22,9 @@ public class ApiCollector
 		foreach(var entry in apiEntries)
 		{
 			_typeWalker.Track(entry.ReturnType);
-			foreach(var ap in entry.Parameters)
+			foreach(var parameter in entry.Parameters)
 			{
-				_typeWalker.Track(ap.Type);
+				_typeWalker.Track(parameter.Type);
 			}
 		}
 

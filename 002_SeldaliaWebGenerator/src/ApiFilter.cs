@@ -64,10 +64,10 @@ public class ApiFilter
 
 	private bool IsBlockedType(BasicType type)
 	{
-		var t = type.GetTransitiveDependencies();
-		t.Add(type);
+		var types = type.GetTransitiveDependencies();
+		types.Add(type);
 		
-		return t.Any(x => x.ClrType != null && IsBlockedType(x.ClrType));
+		return types.Any(x => x.ClrType != null && IsBlockedType(x.ClrType));
 	}
 	/// <summary>
 	/// File uploads and raw byte arrays count as blocked wherever they appear in a type graph.

@@ -85,10 +85,10 @@ public class ApiInspector
 				continue;
 			}
 			
-			var distinctTypes = descriptor.ParameterDescriptions.Select(r => r.Source).Distinct().ToList();
-			if (endpointType != EndpointType.UrlOnly && distinctTypes.Count > 1) {
-				var types = String.Join(", ", distinctTypes.Select(r => r.DisplayName));
-				_warningStore.Add($"Skipping descriptor {descriptor.RelativePath}, multiple sources: [{types}]");
+			var distinctSources = descriptor.ParameterDescriptions.Select(r => r.Source).Distinct().ToList();
+			if (endpointType != EndpointType.UrlOnly && distinctSources.Count > 1) {
+				var sources = String.Join(", ", distinctSources.Select(r => r.DisplayName));
+				_warningStore.Add($"Skipping descriptor {descriptor.RelativePath}, multiple sources: [{sources}]");
 				continue;
 			}
 
@@ -152,16 +152,16 @@ public class ApiInspector
 	/// Only Body and Query get through the earlier checks, UrlOnly endpoints included, so any other
 	/// source throws here.
 	/// </summary>
-	private BindingType MapBindingSource(BindingSource bs)
+	private BindingType MapBindingSource(BindingSource bindingSource)
 	{
-		if (bs == BindingSource.Body)
+		if (bindingSource == BindingSource.Body)
 		{
 			return BindingType.Body;
-		} else if (bs == BindingSource.Query)
+		} else if (bindingSource == BindingSource.Query)
 		{
 			return BindingType.Query;
 		}
-		throw new NotSupportedException(bs.Id);
+		throw new NotSupportedException(bindingSource.Id);
 	}
 }
 
