@@ -4,12 +4,12 @@ namespace Seldalia.WebGenerator;
 
 public class PathFinder
 {
-    private readonly KnownCustomType[] knownType;
+    private readonly KnownCustomType[] knownTypes;
     private readonly WarningStore warningStore;
 
-    public PathFinder(KnownCustomType[] knownType, WarningStore warningStore)
+    public PathFinder(KnownCustomType[] knownTypes, WarningStore warningStore)
     {
-        this.knownType = knownType;
+        this.knownTypes = knownTypes;
         this.warningStore = warningStore;
     }
     public List<CustomTypePath> FindCustom(BasicType type)
@@ -43,7 +43,7 @@ public class PathFinder
 
         using var guard = depthGuard.Enter(path);
 
-        if (type is CustomType ct && knownType.Contains(ct.KnownType)) {
+        if (type is CustomType ct && knownTypes.Contains(ct.KnownType)) {
             results.Add(new CustomTypePath(path, ct.KnownType));
         }
 
@@ -77,15 +77,15 @@ public class PathFinder
             return;
         }
 
-        if (type is ComplexType ct2) {
-            foreach (var prop in ct2.Properties) {
+        if (type is ComplexType complexType) {
+            foreach (var prop in complexType.Properties) {
                 FindCustomInner(prop.Type, path + "." + EmitTypeUtils.NameToCamelCase(prop.Name), results, depthGuard, newVisitedTypes);
             }
 
             // Union bases are left out here, since walking one would add paths for every member of
             // the union beneath this type.
-            if (ct2.InheritsFrom is not null && ct2.InheritsFrom is not UnionBase) {
-                FindCustomInner(ct2.InheritsFrom, path, results, depthGuard, newVisitedTypes);    
+            if (complexType.InheritsFrom is not null && complexType.InheritsFrom is not UnionBase) {
+                FindCustomInner(complexType.InheritsFrom, path, results, depthGuard, newVisitedTypes);    
             }
         }
     }

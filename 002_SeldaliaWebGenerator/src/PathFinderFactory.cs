@@ -12,8 +12,8 @@ public class PathFinderFactory
     /// <summary>
     /// Every finder made here writes its warnings into the same scoped store.
     /// </summary>
-    public PathFinder Create(params KnownCustomType[] knownType)
+    public PathFinder Create(params KnownCustomType[] knownTypes)
     {
-        return new PathFinder(knownType, warningStore);
+        return new PathFinder(knownTypes, warningStore);
     }
 }
