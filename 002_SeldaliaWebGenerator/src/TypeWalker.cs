@@ -39,10 +39,10 @@ public class TypeWalker
 	/// 
 	public Dictionary<Type, BasicType> Process()
 	{
-		foreach (var type2 in _types)
+		foreach (var type in _types)
 		{
 			// Each tracked root gets a fresh depth guard with a limit of 500 nested levels.
-			ProcessType(type2, new DepthGuard(500));
+			ProcessType(type, new DepthGuard(500));
 		}
 		return _results;
 	}
@@ -68,9 +68,9 @@ public class TypeWalker
 			return innerType;
 		}
 		
-		var nullableUnderlymingType = Nullable.GetUnderlyingType(type);
-		if (nullableUnderlymingType != null) {
-			var underlyingType = ProcessType(nullableUnderlymingType, depthGuard);
+		var nullableUnderlyingType = Nullable.GetUnderlyingType(type);
+		if (nullableUnderlyingType != null) {
+			var underlyingType = ProcessType(nullableUnderlyingType, depthGuard);
 			return BuildType(
 				new NullableType(type) {
 					UnderlyingType = underlyingType
@@ -89,7 +89,7 @@ public class TypeWalker
 			return BuildType(new PrimitiveType(type, "void"));
 		}
 		
-		var intTypes = new List<Type> {
+		var numberTypes = new List<Type> {
 			typeof(sbyte), typeof(byte), 
 			typeof(short), typeof(ushort),
 			typeof(int), typeof(uint), 
@@ -97,7 +97,7 @@ public class TypeWalker
 			typeof(nint), typeof(nuint),
 			typeof(float), typeof(double), typeof(decimal) 
 		};
-		if (intTypes.Contains(type))
+		if (numberTypes.Contains(type))
 		{
 			return BuildType(new PrimitiveType(type, "number"));
 		}
@@ -236,14 +236,14 @@ public class TypeWalker
 					genericArgumentsTypes.Add(ProcessType(arg, depthGuard));
 				}
 				
-				var gin = BuildType(new GenericInstanceType(type) {
+				var genericInstanceType = BuildType(new GenericInstanceType(type) {
 					GenericDefinition = gdt,
 					GenericArguments = genericArgumentsTypes
 				});
 				// A closed generic records only its own declared properties; the base type is
 				// taken from the definition.
-				RegisterFields(gin);
-				return gin;
+				RegisterFields(genericInstanceType);
+				return genericInstanceType;
 			}
 		}
 
