@@ -39,8 +39,8 @@ public record BasicType(Type ClrType) {
             NullableType nullable => nullable.UnderlyingType.Unwrap(dg, $"NullableType<{nullable.UnderlyingType}>"),
             ArrayType array => array.EntryType.Unwrap(dg),
             DictionaryType dict => dict.ValueType.Unwrap(dg),
-            GenericInstanceType civ => civ.GenericArguments
-                .SelectMany(r => r.Unwrap(dg)).Union(civ.GenericDefinition.Unwrap(dg))
+            GenericInstanceType genericInstance => genericInstance.GenericArguments
+                .SelectMany(r => r.Unwrap(dg)).Union(genericInstance.GenericDefinition.Unwrap(dg))
                 .ToList(),
             _ => [this]
         };
