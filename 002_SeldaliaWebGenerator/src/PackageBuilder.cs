@@ -114,34 +114,34 @@ public class PackageBuilder(TypeWalker walker, PathFinderFactory pathFinderFacto
                     var epType = endpoint.EndpointType;
                     // The no-argument variants are chosen when the endpoint has zero parameters,
                     // e.g. a Query with 0 parameters imports QueryEndpointNoArgs.
-                    var pc = endpoint.Parameters.Count;
+                    var parameterCount = endpoint.Parameters.Count;
 
-                    KnownImport impor;
+                    KnownImport knownImport;
                     switch (epType)
                     {
-                        case EndpointType.Query or EndpointType.JsonAsset when pc > 0:
-                            impor = KnownImport.QueryEndpoint;
+                        case EndpointType.Query or EndpointType.JsonAsset when parameterCount > 0:
+                            knownImport = KnownImport.QueryEndpoint;
                             break;
-                        case EndpointType.Query or EndpointType.JsonAsset when pc == 0:
-                            impor = KnownImport.QueryEndpointNoArgs;
+                        case EndpointType.Query or EndpointType.JsonAsset when parameterCount == 0:
+                            knownImport = KnownImport.QueryEndpointNoArgs;
                             break;
-                        case EndpointType.Mutation when pc > 0:
-                            impor = KnownImport.MutationEndpoint;
+                        case EndpointType.Mutation when parameterCount > 0:
+                            knownImport = KnownImport.MutationEndpoint;
                             break;
-                        case EndpointType.Mutation when pc == 0:
-                            impor = KnownImport.MutationEndpointNoArgs;
+                        case EndpointType.Mutation when parameterCount == 0:
+                            knownImport = KnownImport.MutationEndpointNoArgs;
                             break;
-                        case EndpointType.UrlOnly or EndpointType.Blob when pc > 0:
-                            impor = KnownImport.UrlEndpoint;
+                        case EndpointType.UrlOnly or EndpointType.Blob when parameterCount > 0:
+                            knownImport = KnownImport.UrlEndpoint;
                             break;
-                        case EndpointType.UrlOnly or EndpointType.Blob when pc == 0:
-                            impor = KnownImport.UrlEndpointNoArgs;
+                        case EndpointType.UrlOnly or EndpointType.Blob when parameterCount == 0:
+                            knownImport = KnownImport.UrlEndpointNoArgs;
                             break;
                         default:
                             throw new Exception("Unknown endpoint type");
                     }
 
-                    module.OtherImports.Add(impor);
+                    module.OtherImports.Add(knownImport);
                 }
             }
 
@@ -307,7 +307,7 @@ public class TypeDefinitionTracker
 
     public PackageTypeInstructions CalculateInstructions()
     {
-        var instruct = new PackageTypeInstructions
+        var instructions = new PackageTypeInstructions
         {
             SharedModuleInstructions = new ModuleTypeInstructions()
         };
@@ -319,20 +319,20 @@ public class TypeDefinitionTracker
         var allSharedNamed = allDefinables.Where(r => r.FromDependency == null && r.RequiredForModules.Count > 1 && r.Type is NamedType).ToList();
         var sharedDefs = allSharedNamed.Select(r => r.Type).Cast<NamedType>().ToList();
 
-        instruct.SharedModuleInstructions.Definitions.AddRange(sharedDefs);
+        instructions.SharedModuleInstructions.Definitions.AddRange(sharedDefs);
 
         // shared stuff
         var sharedDeps = allLocals.Where(r => r.FromDependency == null && r.RequiredForTypes.Any(x => sharedDefs.Contains(x))).Select(r => r.Type).ToList();
-        instruct.SharedModuleInstructions.DirectDependencies.AddRange(sharedDeps);
+        instructions.SharedModuleInstructions.DirectDependencies.AddRange(sharedDeps);
         // Dependency types that the shared definitions refer to are imported into types.ts.
-        instruct.SharedModuleInstructions.PackageImports.AddRange(allDefinables
+        instructions.SharedModuleInstructions.PackageImports.AddRange(allDefinables
             .Where(r => r.FromDependency != null && r.RequiredForTypes.Any(x => sharedDefs.Contains(x)))
             .Select(r => new PackageImport { PackageId = r.FromDependency!.PackageId, Type = r.Type }));
 
         foreach (var module in _modules)
         {
             var moduleInstructions = new ModuleTypeInstructions();
-            instruct.ModuleInstructionMap[module.ModuleId] = moduleInstructions;
+            instructions.ModuleInstructionMap[module.ModuleId] = moduleInstructions;
             // A definable local type needed by exactly one module is defined inside that module.
             var defs = allDefinables
                 .Where(r => r.FromDependency == null)
@@ -351,10 +351,10 @@ public class TypeDefinitionTracker
 
             // Shared types are imported when the module uses them directly or one of its own
             // definitions refers to them.
-            var limit1 = allSharedNamed.Where(r => r.DirectForModules.Contains(module.ModuleId)).Select(r => r.Type).Cast<NamedType>().ToHashSet();
-            var limit2 = allSharedNamed.Where(r => r.RequiredForTypes.Any(x => moduleInstructions.Definitions.Contains(x))).Select(r => r.Type).Cast<NamedType>();
-            limit1.AddRange(limit2);
-            moduleInstructions.SharedImports.AddRange(limit1);
+            var sharedImports = allSharedNamed.Where(r => r.DirectForModules.Contains(module.ModuleId)).Select(r => r.Type).Cast<NamedType>().ToHashSet();
+            var sharedImportsOfDefinitions = allSharedNamed.Where(r => r.RequiredForTypes.Any(x => moduleInstructions.Definitions.Contains(x))).Select(r => r.Type).Cast<NamedType>();
+            sharedImports.AddRange(sharedImportsOfDefinitions);
+            moduleInstructions.SharedImports.AddRange(sharedImports);
 
             // Dependency types are never redefined; they become imports from the owning package.
             var packageImports = allDefinables
@@ -372,7 +372,7 @@ public class TypeDefinitionTracker
             moduleInstructions.PackageImports.AddRange(packageImports);
         }
 
-        return instruct;
+        return instructions;
     }
 
     private void TrackFromDependencies(BasicType type, Package package)
