@@ -82,11 +82,9 @@ public class ModuleEmitter(TypeWalker walker, IOptions<WebGeneratorOptions> opti
         
         if (cgm.ApiEntries.Any()) WriteClient(cgm);
         
-        var filename = cgm.FileName;
-
         return new EmittedModule
         {
-            Filename = filename,
+            Filename = cgm.FileName,
             Text = _tw.GetAndClear()
         };
     }
@@ -217,7 +215,7 @@ public class ModuleEmitter(TypeWalker walker, IOptions<WebGeneratorOptions> opti
     private void EmitSharedTypeImports(CodeGenModule module)
     {
         var typeNames = module.TypeImports.Select(r => r.Name).ToList();
-        EmitTypeImport(typeNames, $"./types");
+        EmitTypeImport(typeNames, "./types");
     }
     
     private void EmitTypeImport(List<string> typeNames, string path)
