@@ -59,7 +59,7 @@ public class ApiInspector
 			var packageAttribute = controllerActionDescriptor.GetControllerActionAttribute<EndpointPackageAttribute>();
 			// Without a package attribute on the action or its controller, the entry belongs to
 			// the "__default" package.
-			var packageIds = new List<string> { packageAttribute?.PackageId ?? "__default" };
+			var packageIds = new List<string> { packageAttribute?.PackageId ?? WebgenConstants.DefaultPackageId };
 			
 			if(descriptor.HttpMethod == null) {
 				_warningStore.Add($"Skipping descriptor {descriptor.RelativePath}: no http method");
