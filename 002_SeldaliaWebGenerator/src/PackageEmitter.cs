@@ -25,8 +25,7 @@ public class PackageEmitter
         // package to the next.
         var moduleEmitter = new ModuleEmitter(typeWalker, options);
         foreach (var module in package.Modules) {
-            var mod = moduleEmitter.Emit(module, package);
-            modules.Add(mod);
+            modules.Add(moduleEmitter.Emit(module, package));
         }
 
         return new EmittedPackage {
