@@ -17,7 +17,7 @@ public class DefinitionEmitter
                 eType = EmitUnion(union);
                 break;
             case GenericDefinitionType genericDef:
-                eType = Emit(genericDef);
+                eType = EmitGenericDefinition(genericDef);
                 break;
             // Instances are only referenced at use sites; the generic definition is what gets
             // declared.
@@ -36,7 +36,7 @@ public class DefinitionEmitter
         return eType;
     }
 
-    private string Emit(GenericDefinitionType genericType)
+    private string EmitGenericDefinition(GenericDefinitionType genericType)
     {
         string typeString = genericType.Name + "<";
         foreach (var argument in genericType.GenericArguments)
